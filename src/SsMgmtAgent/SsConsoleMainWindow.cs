@@ -1,0 +1,12 @@
+namespace SsMgmtAgentNamespace
+{
+	using System.Windows.Forms;
+	
+	public class SsConsoleMainWindow
+	{
+		public SsConsoleMainWindow()
+		{
+			return;
+		}
+	}
+}
