@@ -7,7 +7,7 @@ using System.Windows.Forms;
 
 namespace SsMgmtAgentNamespace
 { 
-public class SsCmndCtrlSimple
+public partial class SsCmndCtrlSimple
   { 
   ////////////////////////////////////////////////////////////////
     /// <summary>
@@ -30,7 +30,7 @@ public class SsCmndCtrlSimple
     /// <summary>
     ///  cmndCtrl header description
     /// </summary>
-    public class Packet 
+    public partial class Packet 
       { 
     // misc constants .........................................
       public const UInt32  // hdr signature "SmCC"
@@ -41,16 +41,10 @@ public class SsCmndCtrlSimple
         SIZE_PACKET = 64;  
 
     // message packet elements ................................
-      public UInt32  m_sigature; 
       public UInt32  m_revNum; 
-      public UInt32  m_cmndCode; 
       public UInt32  m_relState;
-      public UInt32  m_status; 
       public UInt32  m_padding; 
-      public UInt32  m_engClientId;
-      public UInt32  m_conClientId;
       public UInt32[] m_auxData; 
-      public String m_szEngineName; 
 
     // CmndCtrl packet generation and parsing methods ..........
       public void m_initDefault()
@@ -68,82 +62,6 @@ public class SsCmndCtrlSimple
         m_szEngineName = "<unknown>"; 
         } 
       
-      public void m_getData( byte[] misgBuff, int indx )
-        { 
-        int   idx = indx + 0;   
-
-        m_sigature = BitConverter.ToUInt32( misgBuff, idx); idx += 4;       
-        m_revNum =BitConverter.ToUInt32( misgBuff, idx); idx += 4;       
-        m_cmndCode = BitConverter.ToUInt32( misgBuff, idx); idx += 4;       
-        m_relState = BitConverter.ToUInt32( misgBuff, idx); idx += 4;       
-        m_status = BitConverter.ToUInt32( misgBuff, idx); idx += 4;       
-        m_padding = BitConverter.ToUInt32( misgBuff, idx); idx += 4;       
-
-        m_engClientId = BitConverter.ToUInt32( misgBuff, idx); idx += 4;       
-        m_conClientId = BitConverter.ToUInt32( misgBuff, idx); idx += 4;       
-        for (int j=0; j<4; j++) 
-	      { m_auxData[j] = BitConverter.ToUInt32( misgBuff, idx); idx += 4;       } 
-        StringBuilder strBld = new StringBuilder( 16 ); 
-        for (int j=0; j < 16; j++) 
-	      { char ch = (char) misgBuff[idx]; 
-            if (ch == ' ') { break; } 
-            strBld.Append( ch );
-            idx += 1;       
-	      } 
-        m_szEngineName = strBld.ToString(); 
-        } 
-
-      public void m_setXmitBuff( byte[] misgBuff, int indx, int buffSize )
-        { 
-        int   idx = indx + 0;   
-
-        byte[] cmndCodeByte =  BitConverter.GetBytes (m_cmndCode);
-        for (int count = 0; count < 4; count++) {
-          misgBuff[idx] = cmndCodeByte [count];
-          idx += 1;
-        }
-        byte[] relStateByte =  BitConverter.GetBytes (m_relState);
-        for (int count = 0; count < 4; count++) {
-          misgBuff[idx] = relStateByte [count];
-          idx += 1;
-        }
-        byte[] statusByte =  BitConverter.GetBytes (m_status);
-        for (int count = 0; count < 4; count++) {
-          misgBuff[idx] = statusByte [count];
-          idx += 1;
-        }
-
-        byte[] paddingByte =  BitConverter.GetBytes (m_padding);
-        for (int count = 0; count < 4; count++) {
-          misgBuff[idx] = paddingByte [count];
-          idx += 1;
-        }
-
-        byte[] engClientIdByte =  BitConverter.GetBytes (m_engClientId);
-        for (int count = 0; count < 4; count++) {
-          misgBuff[idx] = engClientIdByte [count];
-          idx += 1;
-        }
-        byte[] conClientIdByte =  BitConverter.GetBytes (m_conClientId);
-        for (int count = 0; count < 4; count++) {
-          misgBuff[idx] = conClientIdByte [count];
-          idx += 1;
-        }
-        for (int j=0; j<4; j++) 
-	      { 
-          byte[] auxByte =  BitConverter.GetBytes (m_auxData[j]);
-          for (int count = 0; count < 4; count++) {
-            misgBuff[idx] = auxByte [count];
-            idx += 1;
-          }
-           } 
-        Byte[] retVal= ASCIIEncoding.ASCII.GetBytes( m_szEngineName ); 
-        for (int count = 0; count < 16; count++) {
-          misgBuff[idx] = retVal[count];
-          idx += 1;
-        }
-        } 
-
 	} // end of Packet class...
   } // end of SsCmndCtrl child class ...
 } // end of SsMgmtAgentNamespace namespace...

@@ -49,8 +49,6 @@ namespace SsMgmtAgentNamespace
         } // class SS_MGMT_REPORT_ENGINE
 
 
-        public const string gszRespSaveData = "RESP_SAVE_DATA  ";
-
         private void ssHandleSaveConfData
            (SocketClientEntry thisConsole, int buffLen,
               SS_MGMT_PACKET_HEADER mgmtPkt, byte[] byData)

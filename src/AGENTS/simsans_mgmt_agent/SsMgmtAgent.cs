@@ -2,11 +2,6 @@ using System;
 using System.Collections;
 using System.IO;
 using System.Windows.Forms;
-using SsScenManNamespace;
-using SsSisCommonNamespace;
-using SsTopManLibNamespace;
-using SsPingTestNamespace;
-using SsSimCfgNamespace;
 using SsLibrary;
 
 namespace SsMgmtAgentNamespace

@@ -10,8 +10,6 @@ namespace SsMgmtAgentNamespace
 	public partial class SsMgmtAgent : Form
 	{
 
-        public const int SIZE_MGMT_RPT_ENGS = 24;
-
         private void ssAdjustSwitchWwn(int switchIndex, byte[] wwn)
         {
             wwn[0] = 0x60;

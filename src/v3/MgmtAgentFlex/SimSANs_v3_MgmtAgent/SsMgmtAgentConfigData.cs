@@ -213,7 +213,7 @@ namespace SsMgmtAgentNamespace
     }
 
 #endregion
-    public class SsCmndCtrlSimple
+    public partial class SsCmndCtrlSimple
     {
 		public const int	SS_CMND_CTRL_PKT_SIZE		= 64;			// forced, if changed update all related
 
@@ -251,7 +251,7 @@ namespace SsMgmtAgentNamespace
         //
         //-----------------------------------
         // 64 bytes data
-        public class Packet
+        public partial class Packet
         {
 			public uint   m_allBuffLen;		// all command buffer length inluding this header = always >= 64;
 						                    // before any command put into buffer, set this
