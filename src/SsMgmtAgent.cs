@@ -80,7 +80,7 @@ namespace SsMgmtAgentNamespace
           public const int SIZE_MGMT_CONFIG_ENGINE_ONE_HOST_ADAPTER = (SIZE_BYTE_8 * 1);
           public const int SIZE_MGMT_CONFIG_ENGINE_ONE_HOST_ADAPTER_PORT = (SIZE_BYTE_8 * 8);
           public const int SIZE_MGMT_CONFIG_ENGINE_ONE_HOST_IOGEN = (SIZE_BYTE_8 * 7);
-          public const int SIZE_MGMT_CONFIG_ENGINE_ONE_HOST_CPUOPT = (SIZE_BYTE_8 + 4 * (3 * SIZE_BYTE_16));
+          public const int SIZE_MGMT_CONFIG_ENGINE_ONE_HOST_CPUOPT = (SIZE_BYTE_16 + 4 * (3 * SIZE_BYTE_16));
           ////////////////////////////////////////////////////////////////
           /// <summary>
           ///  Engine configuration data type definitions

@@ -455,6 +455,11 @@ namespace SsMgmtAgentNamespace
 									szInitStr = szInitStr + "[]";
 								}
 							}
+							// keep the four initiator slots: targets follow them
+							for (int k = oneClient.m_initList.Count; k < SsMgmtConst.DEVICE_CLIENT_MAX_INIT_CNT; k++)
+							{
+								szInitStr = szInitStr + "[]";
+							}
 							// target list
 							for (int k = 0; k < oneClient.m_tgtList.Count; k++)
 							{

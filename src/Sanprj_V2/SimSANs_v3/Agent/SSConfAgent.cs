@@ -126,6 +126,7 @@ namespace SsMgmtAgentNamespace
                         byDataHeaderBiWriter.Write((uint)dPDL);
 
                         Array.Copy((Array)byData, byteSendBuff, 104);
+                        mgmtPkt.ssGetBytes(byteSendBuff);
 
                         int sendCount = payloadLen + 64;
                         // len : header + payload

@@ -778,7 +778,7 @@ namespace SsMgmtAgentNamespace
                                             case 16:
                                                 if (dlStep4.Length > 0)
                                                 {
-                                                    taskClntArrayList[gKut - 13] = (uint)Convert.ToInt32(dlStep4);
+                                                    taskClntArrayList[tgtLunClntCnt] = (uint)Convert.ToInt32(dlStep4);
                                                     tgtLunClntCnt += 1;
                                                 }
                                                 break;
