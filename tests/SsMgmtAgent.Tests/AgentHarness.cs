@@ -155,6 +155,13 @@ namespace SsMgmtAgentTests
                 .Concat(BitConverter.GetBytes(engineId)).Concat(BitConverter.GetBytes(state)).ToArray();
         }
 
+        // SS_MGMT_ADD_NEW_ENGINE: template name (32), valid flag, name length
+        public static byte[] TemplateChoice(string name)
+        {
+            return Encoding.ASCII.GetBytes(name.PadRight(32))
+                .Concat(BitConverter.GetBytes(1u)).Concat(BitConverter.GetBytes((uint)name.Length)).ToArray();
+        }
+
         // command-control packet: 64-byte header, then the payload
         public static byte[] CmndCtrl(uint signature, uint code, uint conClientId, uint engClientId, string engineName, string payload)
         {

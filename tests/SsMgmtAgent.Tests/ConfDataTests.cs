@@ -21,9 +21,7 @@ namespace SsMgmtAgentTests
         static AgentClient ConsoleWithEngine(Agent agent, string engine)
         {
             AgentClient console = agent.Connect("Console");
-            byte[] template = Encoding.ASCII.GetBytes("SimpleSAN".PadRight(32))
-                .Concat(BitConverter.GetBytes(1u)).Concat(BitConverter.GetBytes(9u)).ToArray();
-            console.Send(Agent.Mgmt("ADD_NEW_ENGINE", engine, template));
+            console.Send(Agent.Mgmt("ADD_NEW_ENGINE", engine, Agent.TemplateChoice("SimpleSAN")));
             console.ReadMgmt("REPORT_ENGINES");
             return console;
         }

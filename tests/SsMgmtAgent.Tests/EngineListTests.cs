@@ -10,13 +10,6 @@ namespace SsMgmtAgentTests
     {
         static readonly byte[] NoTemplate = new byte[40];
 
-        // SS_MGMT_ADD_NEW_ENGINE: template name (32), valid flag, name length
-        static byte[] TemplateChoice(string name)
-        {
-            return Encoding.ASCII.GetBytes(name.PadRight(32))
-                .Concat(BitConverter.GetBytes(1u)).Concat(BitConverter.GetBytes((uint)name.Length)).ToArray();
-        }
-
         [Fact]
         public void GetTemplatesListsEveryTemplateFolder()
         {
@@ -44,7 +37,7 @@ namespace SsMgmtAgentTests
             using (AgentClient console1 = agent.Connect("Console"))
             using (AgentClient console2 = agent.Connect("Console"))
             {
-                console1.Send(Agent.Mgmt("ADD_NEW_ENGINE", "Eng1", TemplateChoice("SimpleSAN")));
+                console1.Send(Agent.Mgmt("ADD_NEW_ENGINE", "Eng1", Agent.TemplateChoice("SimpleSAN")));
 
                 Assert.Equal(Agent.EngineRecord("Eng1", 0, 0), console1.ReadMgmt("REPORT_ENGINES"));
                 Assert.Equal(Agent.EngineRecord("Eng1", 0, 0), console2.ReadMgmt("REPORT_ENGINES"));
@@ -65,7 +58,7 @@ namespace SsMgmtAgentTests
             {
                 console.Send(Agent.Mgmt("ADD_NEW_ENGINE", "NoTmpl", NoTemplate));
                 Assert.Equal(Agent.EngineRecord("NoTmpl", 0, 0), console.ReadMgmt("REPORT_ENGINES"));
-                console.Send(Agent.Mgmt("ADD_NEW_ENGINE", "Escape", TemplateChoice("../Outside")));
+                console.Send(Agent.Mgmt("ADD_NEW_ENGINE", "Escape", Agent.TemplateChoice("../Outside")));
                 Assert.Equal(Agent.EngineRecord("Escape", 0, 0), console.ReadMgmt("REPORT_ENGINES"));
 
                 foreach (string name in new[] { "NoTmpl", "Escape" })
