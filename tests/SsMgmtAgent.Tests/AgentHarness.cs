@@ -95,15 +95,14 @@ namespace SsMgmtAgentTests
             }
         }
 
-        // connects and, unless loginName is null, logs in and waits to be listed
+        // connects, logs in and waits to be listed
         public AgentClient Connect(string loginName)
         {
+            Func<int> listed = () => ClientList().Split('\n').Count(l => l.EndsWith(" " + loginName));
+            int before = listed();
             AgentClient client = new AgentClient(m_port);
-            if (loginName != null)
-            {
-                client.Send(Mgmt("LOGIN", loginName));
-                WaitFor(() => ClientList().Split('\n').Any(l => l.EndsWith(" " + loginName)), "login of " + loginName);
-            }
+            client.Send(Mgmt("LOGIN", loginName));
+            WaitFor(() => listed() > before, "login of " + loginName);
             return client;
         }
 
