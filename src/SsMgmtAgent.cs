@@ -586,7 +586,7 @@ namespace SsMgmtAgentNamespace
                   m_mainSocket.BeginAccept(new AsyncCallback(OnClientConnect), null);
                   UpdateControls(true);
               }
-              catch (SocketException se)
+              catch (Exception se)
               {
                   MessageBox.Show(se.Message);
               }
@@ -631,6 +631,8 @@ namespace SsMgmtAgentNamespace
               }
               catch (SocketException se)
               {
+                  // a failed accept: keep waiting for the next connection
+                  m_mainSocket.BeginAccept(new System.AsyncCallback(OnClientConnect), null);
                   MessageBox.Show(se.Message);
               }
 

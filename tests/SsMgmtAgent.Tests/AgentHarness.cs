@@ -25,6 +25,9 @@ namespace SsMgmtAgentTests
         readonly int m_port;
         SsMgmtAgent m_form;
 
+        public int Port { get { return m_port; } }
+        public SsMgmtAgent Form { get { return m_form; } }
+
         public Agent(Action<string> prepare = null)
         {
             Dir = Path.Combine(Path.GetTempPath(), "ssagent-" + Guid.NewGuid().ToString("N"));
@@ -78,6 +81,15 @@ namespace SsMgmtAgentTests
         public string Messages()
         {
             return OnUi(() => Field<RichTextBox>("richTextBoxMessages").Text);
+        }
+
+        // closes the agent's message boxes, each on its own thread, and counts them
+        public int CloseMessageBoxes()
+        {
+            Form[] boxes = OnUi(() => Application.OpenForms.Cast<Form>().Where(f => f != m_form).ToArray());
+            foreach (Form box in boxes)
+                box.Invoke((Action)box.Close);
+            return boxes.Length;
         }
 
         public void ClickStopListening()
