@@ -55,6 +55,9 @@ namespace SsMgmtAgentTests
             using (Agent agent = new Agent())
             using (AgentClient console = ConsoleWithEngine(agent, "Eng1"))
             {
+                // the switch port's connected WWN
+                string switch0 = agent.EnginePath("Eng1", "etc/switch_0.conf");
+                File.WriteAllText(switch0, File.ReadAllText(switch0).Replace("01:03][]", "01:03][" + HostWwpn + "]"));
                 console.Send(GetRequest("Eng1"));
                 byte[] payload = console.ReadMgmt("GET_CONF_DATA");
 
@@ -106,6 +109,7 @@ namespace SsMgmtAgentTests
                 SsMgmtConfigEngineOneSwitchLineCardPort lcPort = (SsMgmtConfigEngineOneSwitchLineCardPort)
                     ((SsMgmtConfigEngineOneSwitchLineCard)sw.m_lineCardList.Cast<object>().Single()).m_portList[1];
                 Assert.Equal("10:00:51:85:A0:00:01:03", lcPort.m_szWwpn);
+                Assert.Equal(HostWwpn, lcPort.m_szWwnn);
                 Assert.Equal(2048u, lcPort.m_frameSize);
                 SsMgmtConfigEngineOneSwitchZoneSet zoneSet = (SsMgmtConfigEngineOneSwitchZoneSet)sw.m_zoneSetList.Cast<object>().Single();
                 Assert.Equal("zoneset0", zoneSet.m_szZoneSetName.TrimEnd());

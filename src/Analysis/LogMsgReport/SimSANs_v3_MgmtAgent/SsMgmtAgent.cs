@@ -314,6 +314,10 @@ namespace SsMgmtAgentNamespace
                                                         else
                                                         { ssAdjustSwitchPortWwn(is1, is3, is3a, lineCardPortWwnByte); }
                                                         break;
+                                                    case 1:
+                                                        if (lcl_value.Length > 0)
+                                                        { ssCovertSzWwnToByWwn(lcl_value, lineCardPortConWwnByte, 8); }
+                                                        break;
                                                     case 2:
                                                         if (lcl_value.Length > 0)
                                                         { portType = (UInt32)(Convert.ToInt32(lcl_value)); }
