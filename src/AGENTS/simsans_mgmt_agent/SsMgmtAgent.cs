@@ -252,11 +252,13 @@ namespace SsMgmtAgentNamespace
 						sw.WriteLine();
 						if (host.m_adaptCnt != host.m_adapterList.Count)
 						{
+							sw.Close();
 							throw new Exception("Mismatch adapter count (" + host.m_adaptCnt +
 								"," + host.m_adapterList.Count + ")");
 						}
 						if (host.m_ioGenCnt != host.m_ioGenList.Count)
 						{
+							sw.Close();
 							throw new Exception("Mismatch adapter count (" + host.m_ioGenCnt +
 								"," + host.m_ioGenList.Count + ")");
 						}

@@ -136,6 +136,15 @@ namespace SsMgmtAgentNamespace
                     }
                 }
 
+                if (thisEng == null)
+                {
+                    string errorReasonStr = exFrom + "Engine " + rawEngName + " doesn't exist!";
+
+                    ssLoggingMessages(errorReasonStr, 0);
+                    smsg.m_setExplainCode(errorReasonStr);
+                    throw new System.Exception();
+                }
+
                 m_engineListAccessLock.ReleaseMutex(); bLockGrabbed = false;
             }
             catch (Exception ex)
