@@ -83,6 +83,11 @@ namespace SsMgmtAgentTests
             return OnUi(() => Field<RichTextBox>("richTextBoxMessages").Text);
         }
 
+        public bool MessageBoxShown()
+        {
+            return OnUi(() => Application.OpenForms.Count) > 1;
+        }
+
         // closes the agent's message boxes, each on its own thread, and counts them
         public int CloseMessageBoxes()
         {

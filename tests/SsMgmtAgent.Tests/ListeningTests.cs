@@ -36,7 +36,7 @@ namespace SsMgmtAgentTests
                     agent.Field<TextBox>("textBoxPort").Text = "abc";
                     agent.Field<Button>("buttonStartListen").PerformClick();
                 }));
-                Agent.WaitFor(() => click.IsCompleted || agent.OnUi(() => Application.OpenForms.Count) > 1, "the click");
+                Agent.WaitFor(() => click.IsCompleted || agent.MessageBoxShown(), "the click");
 
                 Assert.Equal(1, agent.CloseMessageBoxes());
                 agent.Form.EndInvoke(click);
@@ -50,8 +50,7 @@ namespace SsMgmtAgentTests
             using (Agent agent = new Agent())
             {
                 // connections reset at once, until the agent's accept of one fails and shows why
-                Func<bool> failed = () => agent.OnUi(() => Application.OpenForms.Count) > 1;
-                for (int i = 0; !failed(); i++)
+                for (int i = 0; !agent.MessageBoxShown(); i++)
                 {
                     Assert.True(i < 20, "no accept failed");
                     using (Socket reset = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp))
@@ -59,7 +58,7 @@ namespace SsMgmtAgentTests
                         reset.LingerState = new LingerOption(true, 0);
                         reset.Connect(IPAddress.Loopback, agent.Port);
                     }
-                    for (int wait = 0; wait < 20 && !failed(); wait++)
+                    for (int wait = 0; wait < 20 && !agent.MessageBoxShown(); wait++)
                         Thread.Sleep(50);
                 }
 
