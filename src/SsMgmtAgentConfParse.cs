@@ -82,17 +82,17 @@ namespace SsMgmtAgentNamespace
 
             switch (vendor)
             {
-                case (int)C.SS_HOST_VENDOR_TYPE.SS_HOST_VENDOR_SUN:
+                case (int)SsMgmtAgentDefs.SS_HOST_VENDOR_TYPE.SS_HOST_VENDOR_SUN:
                     wwn[2] = 0x51;
                     wwn[3] = 0x85;
                     wwn[4] = 0xa0;
                     break;
-                case (int)C.SS_HOST_VENDOR_TYPE.SS_HOST_VENDOR_HP:
+                case (int)SsMgmtAgentDefs.SS_HOST_VENDOR_TYPE.SS_HOST_VENDOR_HP:
                     wwn[2] = 0x00;
                     wwn[3] = 0x1b;
                     wwn[4] = 0x32;
                     break;
-                case (int)C.SS_HOST_VENDOR_TYPE.SS_HOST_VENDOR_IBM:
+                case (int)SsMgmtAgentDefs.SS_HOST_VENDOR_TYPE.SS_HOST_VENDOR_IBM:
                     wwn[2] = 0x00;
                     wwn[3] = 0xe0;
                     wwn[4] = 0x8b;
@@ -267,12 +267,12 @@ namespace SsMgmtAgentNamespace
                 SRnedFile = File.OpenText(nedFileStr); // open file to read
                 fileIsOpen = true;
 
-                SsMgmtConfigEngineGeneralPropHeader generalDataS0 = new SsMgmtConfigEngineGeneralPropHeader();
+                SsMgmtConfigEngineGeneralPropHeader generalData = new SsMgmtConfigEngineGeneralPropHeader();
 
 
                 String line = null;
-                bool foundMatrixLinkS0 = false;
-                bool foundMatrixLinkEndS0 = false;
+                bool foundMatrixLink = false;
+                bool foundMatrixLinkEnd = false;
                 uint numMxLine = 0;
                 while ((line = SRnedFile.ReadLine()) != null)
                 {
@@ -280,25 +280,25 @@ namespace SsMgmtAgentNamespace
                     {
                         if (strTmp == "//DONOTDELETETHISLINE:MatrixConnectivityStart")
                         {
-                            foundMatrixLinkS0 = true;
+                            foundMatrixLink = true;
                             continue;
                         }
                         if (strTmp == "//DONOTDELETETHISLINE:MatrixConnectivityEnd")
                         {
-                            foundMatrixLinkEndS0 = true;
+                            foundMatrixLinkEnd = true;
                         }
-                        if (foundMatrixLinkS0)
+                        if (foundMatrixLink)
                         {
-                            if (foundMatrixLinkEndS0) break;
+                            if (foundMatrixLinkEnd) break;
                         }
 
-                        if (foundMatrixLinkS0 && !foundMatrixLinkEndS0)
+                        if (foundMatrixLink && !foundMatrixLinkEnd)
                         {
                             string sSep = ";";
                             string[] strLineArray = strTmp.Split(sSep.ToCharArray());
                             string strLine = strLineArray[0];
 
-                            ssCollectMatrixLink(generalDataS0, strLine, ref numMxLine);
+                            ssCollectMatrixLink(generalData, strLine, ref numMxLine);
                             continue;
                         }
                     }
@@ -307,13 +307,13 @@ namespace SsMgmtAgentNamespace
                 SRnedFile.Close();
                 fileIsOpen = false;
 
-                ssLoggingMessages("mxLinkCount = " + generalDataS0.m_numMxLinks);
+                ssLoggingMessages("mxLinkCount = " + generalData.m_numMxLinks);
                 messageSize = 0;
                 int currentOffset = currBuffOffset;
                 int currentBuffLenMax = currBuffLenMax;
                 MemoryStream stream = new MemoryStream(byXmitBuffer, currentOffset, currentBuffLenMax);
                 BinaryWriter writer = new BinaryWriter(stream);
-                writer.Write(generalDataS0.m_mxLinkList.Count);
+                writer.Write(generalData.m_mxLinkList.Count);
                 writer.Write((uint)(0));
 
                 // We are using a 8B record instead a single 4B record
@@ -321,9 +321,9 @@ namespace SsMgmtAgentNamespace
                 currentOffset = currentOffset + 8;
                 currentBuffLenMax = currentBuffLenMax - 8;
                 // Send the parts information too
-                for (int k = 0 ; k < (int)generalDataS0.m_mxLinkList.Count ; k++)
+                for (int k = 0 ; k < (int)generalData.m_mxLinkList.Count ; k++)
                 {
-                    SsMgmtConfigEngineOneMatrixLink linkTmp = (SsMgmtConfigEngineOneMatrixLink)generalDataS0.m_mxLinkList[k];
+                    SsMgmtConfigEngineOneMatrixLink linkTmp = (SsMgmtConfigEngineOneMatrixLink)generalData.m_mxLinkList[k];
 
                     stream = new MemoryStream(byXmitBuffer, currentOffset, currentBuffLenMax);
                     writer = new BinaryWriter(stream);

@@ -1,7 +1,7 @@
 namespace SsMgmtAgentNamespace
 {
     // Agent wide definitions
-    public class C
+    public class SsMgmtAgentDefs
     {
         // host adapter vendors: each gives its own WWN prefix (ssAdjustHostWwn)
         public enum SS_HOST_VENDOR_TYPE

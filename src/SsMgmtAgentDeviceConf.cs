@@ -50,7 +50,7 @@ namespace SsMgmtAgentNamespace
                 ////////////////////////////////////////////////////////////////////////////////////////
                 // Device Cpu Option File
                 String cpuOpt0;
-                String cpu0, cpu1, cpu2=null, cpua3=null, cpu4, cpu5, cpu6, cpu7, cpu8, cpu9, cpu10, cpuStr;
+                String cpu0, cpu1, cpu2=null, cpu3=null, cpu4, cpu5, cpu6, cpu7, cpu8, cpu9, cpu10, cpuStr;
                 String cpuDescr;
                 uint clockFreq = 0, nCores = 0, nCache = 0, tgtFsb = 0, nTgtAccReq = 0, nTgtHdlReq = 0, nTgtHdlDoReq = 0, nScsiHdlOne = 0;
                 uint nScsiRspOne = 0, nTgtRspReq = 0, nTgtAccRsp = 0;
@@ -105,9 +105,9 @@ namespace SsMgmtAgentNamespace
                     }
                     else if (rStr2.Contains("CACHE="))
                     {
-                        cpua3 = rStr2.Substring("CACHE=".Length, rStr2.Length - "CACHE=".Length);
-                        if (cpua3.Length > 0)
-                            nCache = (uint)Convert.ToInt32(cpua3);
+                        cpu3 = rStr2.Substring("CACHE=".Length, rStr2.Length - "CACHE=".Length);
+                        if (cpu3.Length > 0)
+                            nCache = (uint)Convert.ToInt32(cpu3);
 
                         if (t_engineDeviceNew != null)
                             t_engineDeviceNew.m_cache = nCache;
@@ -247,9 +247,9 @@ namespace SsMgmtAgentNamespace
                     }
                     else if (rStr2.Contains("CACHE="))
                     {
-                        cpua3 = rStr2.Substring("CACHE=".Length, rStr2.Length - "CACHE=".Length);
-                        if (cpua3.Length > 0)
-                            nCache = (uint)Convert.ToInt32(cpua3);
+                        cpu3 = rStr2.Substring("CACHE=".Length, rStr2.Length - "CACHE=".Length);
+                        if (cpu3.Length > 0)
+                            nCache = (uint)Convert.ToInt32(cpu3);
 
                         if (t_engineDeviceNew != null)
                             t_engineDeviceNew.m_cache = nCache;
@@ -372,7 +372,7 @@ namespace SsMgmtAgentNamespace
                 t_currBuffOffset += 16;
                 t_currBuffLenMax -= 16;
 
-                for (int cut = 0; cut < deviceCnt; cut++)           // device index
+                for (int di = 0; di < deviceCnt; di++)           // device index
                 {
                     uint index = 0;
                     byte[] deviceName = new byte[32];
@@ -391,7 +391,7 @@ namespace SsMgmtAgentNamespace
 
                     pStr = "";
 
-                    cFile = confDir + "\\device_" + cut + ".conf";
+                    cFile = confDir + "\\device_" + di + ".conf";
                     StreamReader cReader = File.OpenText(cFile);
 
                     while ((rStr = cReader.ReadLine()) != null)
@@ -532,31 +532,28 @@ namespace SsMgmtAgentNamespace
 
                             for (int cp = 0; cp < chipPortCnt; cp++)
                             {
-                                // device port		deviceDataPortWWN(0), deviceDataPortRevWWN(1)	
-                                // device	        devicePortID(2), deviceSessionCount(3), deviceSessionMaxPerPort(4)
-                                // chip port        chipPortID(5), chipLinkId(6), chipPortTypeSelector(7)
-                                // initiator        tgtLJHDPReq(8)
-                                // target	        tgtLJHDPDOReq(9), exeTgtPktReq(10)
+                                // wwpn(0), wwnn(1), portType(2), rxBufCnt(3), exchCnt(4), execution(5),
+                                // connMode(6), dataRate(7), frameSize(8), tgtLuns(9), function(10)
 
                                 String cpStep1 = "chip[" + chi + "].port[" + cp + "]=";
                                 String cpStep2;
-                                byte[] cpOne = new byte[8];
-                                byte[] cpTwo = new byte[8];
+                                byte[] cpWwpn = new byte[8];
+                                byte[] cpWwnn = new byte[8];
                                 cpStep2 = "";
 
-                                uint devicePortID = 0
-                                    , deviceSessionCount = 0
-                                    , deviceSessionMaxPerPort = 0
-                                    , chipPortID = 0
-                                    , chipLinkId = 0
-                                    , chipPortTypeSelector = 0
-                                    , tgtLJHDPReq = 0
-                                    , tgtLJHDPDOReq = 0
-                                    , exeTgtPktReq = 0;
+                                uint portType = 0
+                                    , rxBufCnt = 0
+                                    , exchCnt = 0
+                                    , execution = 0
+                                    , connMode = 0
+                                    , dataRate = 0
+                                    , frameSize = 0
+                                    , tgtLuns = 0
+                                    , function = 0;
 
-                                Array.Clear(cpOne, 0, 8); Array.Clear(cpTwo, 0, 8);
+                                Array.Clear(cpWwpn, 0, 8); Array.Clear(cpWwnn, 0, 8);
 
-                                String cpWwn0 = "", cpWwn1 = "";
+                                String szCpWwpn = "", szCpWwnn = "";
                                 cReader = File.OpenText(cFile);
                                 while ((rStr = cReader.ReadLine()) != null)
                                 {
@@ -569,58 +566,58 @@ namespace SsMgmtAgentNamespace
 
                                         string[] cpStep3 = cpStep2.Split("]".ToCharArray());
 
-                                        for (int cpKut = 0; cpKut < (cpStep3.Length - 1); cpKut++)
+                                        for (int cpAtt = 0; cpAtt < (cpStep3.Length - 1); cpAtt++)
                                         {
-                                            string cpStep4 = cpStep3[cpKut].TrimStart("[".ToCharArray());
-                                            switch (cpKut)
+                                            string cpStep4 = cpStep3[cpAtt].TrimStart("[".ToCharArray());
+                                            switch (cpAtt)
                                             {
                                                 case 0:
                                                     if (cpStep4.Length > 0)
-                                                        ssCovertSzWwnToByWwn(cpStep4, cpOne, 8);
+                                                        ssCovertSzWwnToByWwn(cpStep4, cpWwpn, 8);
                                                     else
-                                                        ssAdjustDeviceWwn(cut, chi, cp, 0, true, cpOne);
+                                                        ssAdjustDeviceWwn(di, chi, cp, 0, true, cpWwpn);
                                                     break;
                                                 case 1:
                                                     if (cpStep4.Length > 0)
-                                                        ssCovertSzWwnToByWwn(cpStep4, cpTwo, 8);
+                                                        ssCovertSzWwnToByWwn(cpStep4, cpWwnn, 8);
                                                     else
-                                                        ssAdjustDeviceWwn(cut, chi, cp, 0, false, cpTwo);
+                                                        ssAdjustDeviceWwn(di, chi, cp, 0, false, cpWwnn);
                                                     break;
                                                 case 2:
                                                     if (cpStep4.Length > 0)
-                                                        devicePortID = (uint)Convert.ToInt32(cpStep4);
+                                                        portType = (uint)Convert.ToInt32(cpStep4);
                                                     break;
                                                 case 3:
                                                     if (cpStep4.Length > 0)
-                                                        deviceSessionCount = (uint)Convert.ToInt32(cpStep4);
+                                                        rxBufCnt = (uint)Convert.ToInt32(cpStep4);
                                                     break;
                                                 case 4:
                                                     if (cpStep4.Length > 0)
-                                                        deviceSessionMaxPerPort = (uint)Convert.ToInt32(cpStep4);
+                                                        exchCnt = (uint)Convert.ToInt32(cpStep4);
                                                     break;
                                                 case 5:
                                                     if (cpStep4.Length > 0)
-                                                        chipPortID = (uint)Convert.ToInt32(cpStep4);
+                                                        execution = (uint)Convert.ToInt32(cpStep4);
                                                     break;
                                                 case 6:
                                                     if (cpStep4.Length > 0)
-                                                        chipLinkId = (uint)Convert.ToInt32(cpStep4);
+                                                        connMode = (uint)Convert.ToInt32(cpStep4);
                                                     break;
                                                 case 7:
                                                     if (cpStep4.Length > 0)
-                                                        chipPortTypeSelector = (uint)Convert.ToInt32(cpStep4);
+                                                        dataRate = (uint)Convert.ToInt32(cpStep4);
                                                     break;
                                                 case 8:
                                                     if (cpStep4.Length > 0)
-                                                        tgtLJHDPReq = (uint)Convert.ToInt32(cpStep4);
+                                                        frameSize = (uint)Convert.ToInt32(cpStep4);
                                                     break;
                                                 case 9:
                                                     if (cpStep4.Length > 0)
-                                                        tgtLJHDPDOReq = (uint)Convert.ToInt32(cpStep4);
+                                                        tgtLuns = (uint)Convert.ToInt32(cpStep4);
                                                     break;
                                                 case 10:
                                                     if (cpStep4.Length > 0)
-                                                        exeTgtPktReq = (uint)Convert.ToInt32(cpStep4);
+                                                        function = (uint)Convert.ToInt32(cpStep4);
                                                     break;
                                                 default:
                                                     break;
@@ -632,31 +629,31 @@ namespace SsMgmtAgentNamespace
                                 }
                                 cReader.Close();
 
-                                ssConvertByWwnToSzWwn(cpOne, ref cpWwn0, 8);
-                                ssConvertByWwnToSzWwn(cpTwo, ref cpWwn1, 8);
+                                ssConvertByWwnToSzWwn(cpWwpn, ref szCpWwpn, 8);
+                                ssConvertByWwnToSzWwn(cpWwnn, ref szCpWwnn, 8);
 
                                 // format	
                                 t_ms = new MemoryStream(byXmitBuffer, t_currBuffOffset, t_currBuffLenMax);
                                 t_binWriter = new BinaryWriter(t_ms);
                                 t_binWriter.Write((uint)(cp));
-                                t_binWriter.Write(devicePortID);
-                                t_binWriter.Write(deviceSessionCount);
-                                t_binWriter.Write(deviceSessionMaxPerPort);
+                                t_binWriter.Write(portType);
+                                t_binWriter.Write(rxBufCnt);
+                                t_binWriter.Write(exchCnt);
 
-                                t_binWriter.Write(chipPortID);
-                                t_binWriter.Write(chipLinkId);
-                                t_binWriter.Write(chipPortTypeSelector);
+                                t_binWriter.Write(execution);
+                                t_binWriter.Write(connMode);
+                                t_binWriter.Write(dataRate);
 
-                                t_binWriter.Write(tgtLJHDPReq);
+                                t_binWriter.Write(frameSize);
 
-                                t_binWriter.Write(tgtLJHDPDOReq);
-                                t_binWriter.Write(exeTgtPktReq);
+                                t_binWriter.Write(tgtLuns);
+                                t_binWriter.Write(function);
 
                                 t_binWriter.Write(0);
                                 t_binWriter.Write(0);
 
-                                t_binWriter.Write(cpOne, 0, 8);
-                                t_binWriter.Write(cpTwo, 0, 8);
+                                t_binWriter.Write(cpWwpn, 0, 8);
+                                t_binWriter.Write(cpWwnn, 0, 8);
 
                                 t_currBuffOffset += 64;
                                 t_currBuffLenMax -= 64;
@@ -672,21 +669,21 @@ namespace SsMgmtAgentNamespace
                         {
                             string dlStep1 = "lun[" + dl + "]=";
                             string dlStep2 = "";
-                            uint deviceLunIndex = 0,
-                                            deviceLunReqSize = (uint)(1 * 512),
-                                            initPktQHdrType = 0,
-                                            initPktQHdrCnt = 0,
-                                            exePktQHdrType = 0,
-                                            exePktQHdrCnt = 0,
-                                            resETHdrType = 0,
-                                            resETHdrCnt = 0,
-                                            taskQHdrType = 0,
-                                            taskQHdrCnt = 0,
-                                            chipPortNum = 0;
+                            uint deviceId = 0,
+                                            secSize = (uint)(1 * 512),
+                                            capacity = 0,
+                                            stdInq0 = 0,
+                                            stdInq1 = 0,
+                                            stdInq2 = 0,
+                                            stdInq3 = 0,
+                                            stdInq4 = 0,
+                                            stdInq5 = 0,
+                                            stdInq6 = 0,
+                                            stdInq7 = 0;
                             int devMaxLunClntLength = 36;
                             uint devLunClntListMax = 4;
-                            uint[] taskClntArrayList = new uint[devLunClntListMax];
-                            byte[] devLunName = new byte[32];
+                            uint[] lunClientIds = new uint[devLunClntListMax];
+                            byte[] stdInqString = new byte[32];
                             byte[] deviceLunWwn = new byte[8];
                             uint tgtLunClntCnt = 0;
 
@@ -694,7 +691,7 @@ namespace SsMgmtAgentNamespace
 
                             for (int dlPos = 0; dlPos < 32; dlPos++)
                             {
-                                devLunName[dlPos] = (byte)' ';
+                                stdInqString[dlPos] = (byte)' ';
                             }
 
                             string dlWwn = "";
@@ -710,66 +707,66 @@ namespace SsMgmtAgentNamespace
 
                                     string[] dlStep3 = dlStep2.Split("]".ToCharArray());
 
-                                    for (int gKut = 0; gKut < (dlStep3.Length - 1); gKut++)
+                                    for (int dlAtt = 0; dlAtt < (dlStep3.Length - 1); dlAtt++)
                                     {
-                                        string dlStep4 = dlStep3[gKut].TrimStart("[".ToCharArray());
-                                        switch (gKut)
+                                        string dlStep4 = dlStep3[dlAtt].TrimStart("[".ToCharArray());
+                                        switch (dlAtt)
                                         {
                                             case 0:
                                                 if (dlStep4.Length > 0)
                                                     ssCovertSzWwnToByWwn(dlStep4, deviceLunWwn, 8);
                                                 else
-                                                    ssAdjustLunWwn(cut, dl, deviceLunWwn);
+                                                    ssAdjustLunWwn(di, dl, deviceLunWwn);
                                                 break;
                                             case 1:
                                                 if (dlStep4.Length > 0)
-                                                    deviceLunIndex = (uint)Convert.ToInt32(dlStep4);
+                                                    deviceId = (uint)Convert.ToInt32(dlStep4);
                                                 break;
                                             case 2:
                                                 if (dlStep4.Length > 0)
-                                                    deviceLunReqSize = (uint)Convert.ToInt32(dlStep4);
+                                                    secSize = (uint)Convert.ToInt32(dlStep4);
                                                 break;
                                             case 3:
                                                 if (dlStep4.Length > 0)
-                                                    initPktQHdrType = (uint)Convert.ToInt32(dlStep4);
+                                                    capacity = (uint)Convert.ToInt32(dlStep4);
                                                 break;
                                             case 4:
                                                 if (dlStep4.Length > 0)
-                                                    initPktQHdrCnt = (uint)Convert.ToInt32(dlStep4);
+                                                    stdInq0 = (uint)Convert.ToInt32(dlStep4);
                                                 break;
                                             case 5:
                                                 if (dlStep4.Length > 0)
-                                                    exePktQHdrType = (uint)Convert.ToInt32(dlStep4);
+                                                    stdInq1 = (uint)Convert.ToInt32(dlStep4);
                                                 break;
                                             case 6:
                                                 if (dlStep4.Length > 0)
-                                                    exePktQHdrCnt = (uint)Convert.ToInt32(dlStep4);
+                                                    stdInq2 = (uint)Convert.ToInt32(dlStep4);
                                                 break;
                                             case 7:
                                                 if (dlStep4.Length > 0)
-                                                    resETHdrType = (uint)Convert.ToInt32(dlStep4);
+                                                    stdInq3 = (uint)Convert.ToInt32(dlStep4);
                                                 break;
                                             case 8:
                                                 if (dlStep4.Length > 0)
-                                                    resETHdrCnt = (uint)Convert.ToInt32(dlStep4);
+                                                    stdInq4 = (uint)Convert.ToInt32(dlStep4);
                                                 break;
                                             case 9:
                                                 if (dlStep4.Length > 0)
-                                                    taskQHdrType = (uint)Convert.ToInt32(dlStep4);
+                                                    stdInq5 = (uint)Convert.ToInt32(dlStep4);
                                                 break;
                                             case 10:
                                                 if (dlStep4.Length > 0)
-                                                    taskQHdrCnt = (uint)Convert.ToInt32(dlStep4);
+                                                    stdInq6 = (uint)Convert.ToInt32(dlStep4);
                                                 break;
                                             case 11:
                                                 if (dlStep4.Length > 0)
-                                                    chipPortNum = (uint)Convert.ToInt32(dlStep4);
+                                                    stdInq7 = (uint)Convert.ToInt32(dlStep4);
                                                 break;
                                             case 12:
                                                 if (dlStep4.Length > 0)
                                                 {
                                                     int t_nameLen = dlStep4.Length >= 32 ? 32 : dlStep4.Length;
-                                                    Array.Copy(Encoding.ASCII.GetBytes(dlStep4), devLunName, t_nameLen);
+                                                    Array.Copy(Encoding.ASCII.GetBytes(dlStep4), stdInqString, t_nameLen);
                                                 }
                                                 break;
                                             case 13:
@@ -778,7 +775,7 @@ namespace SsMgmtAgentNamespace
                                             case 16:
                                                 if (dlStep4.Length > 0)
                                                 {
-                                                    taskClntArrayList[tgtLunClntCnt] = (uint)Convert.ToInt32(dlStep4);
+                                                    lunClientIds[tgtLunClntCnt] = (uint)Convert.ToInt32(dlStep4);
                                                     tgtLunClntCnt += 1;
                                                 }
                                                 break;
@@ -793,28 +790,28 @@ namespace SsMgmtAgentNamespace
                             cReader.Close();
 
                             ssConvertByWwnToSzWwn(deviceLunWwn, ref dlWwn, 8);
-                            ssByteArrayToString(devLunName, devMaxLunClntLength - 8);
+                            ssByteArrayToString(stdInqString, devMaxLunClntLength - 8);
 
                             // format
                             t_ms = new MemoryStream(byXmitBuffer, t_currBuffOffset, t_currBuffLenMax);
                             t_binWriter = new BinaryWriter(t_ms);
                             t_binWriter.Write((uint)(dl));
-                            t_binWriter.Write(deviceLunIndex);
-                            t_binWriter.Write(deviceLunReqSize);
-                            t_binWriter.Write(initPktQHdrType);
-                            t_binWriter.Write(initPktQHdrCnt);
-                            t_binWriter.Write(exePktQHdrType);
-                            t_binWriter.Write(exePktQHdrCnt);
-                            t_binWriter.Write(resETHdrType);
-                            t_binWriter.Write(resETHdrCnt);
-                            t_binWriter.Write(taskQHdrType);
-                            t_binWriter.Write(taskQHdrCnt);
-                            t_binWriter.Write(chipPortNum);
+                            t_binWriter.Write(deviceId);
+                            t_binWriter.Write(secSize);
+                            t_binWriter.Write(capacity);
+                            t_binWriter.Write(stdInq0);
+                            t_binWriter.Write(stdInq1);
+                            t_binWriter.Write(stdInq2);
+                            t_binWriter.Write(stdInq3);
+                            t_binWriter.Write(stdInq4);
+                            t_binWriter.Write(stdInq5);
+                            t_binWriter.Write(stdInq6);
+                            t_binWriter.Write(stdInq7);
                             t_binWriter.Write(tgtLunClntCnt);
                             t_binWriter.Write(0);
                             t_binWriter.Write(0);
                             t_binWriter.Write(0);
-                            t_binWriter.Write(devLunName, 0, 32);
+                            t_binWriter.Write(stdInqString, 0, 32);
                             t_binWriter.Write(deviceLunWwn, 0, 8);
 
                             t_currBuffOffset += 104;
@@ -825,7 +822,7 @@ namespace SsMgmtAgentNamespace
                                 t_ms = new MemoryStream(byXmitBuffer, t_currBuffOffset, t_currBuffLenMax);
                                 t_binWriter = new BinaryWriter(t_ms);
                                 t_binWriter.Write((uint)(ti));
-                                t_binWriter.Write(taskClntArrayList[ti]);
+                                t_binWriter.Write(lunClientIds[ti]);
                                 t_binWriter.Write(0);
                                 t_binWriter.Write(0);
                                 t_currBuffOffset += 16;
@@ -843,14 +840,14 @@ namespace SsMgmtAgentNamespace
                             string dcStep1 = "client[" + dc + "]=";
                             string dcStep2 = "";
                             uint deviceClientIndex = 0,
-                                            tgtAppClientCnt = 0,
-                                            tgtDevClientCnt = 0;
+                                            initClientCnt = 0,
+                                            tgtClientCnt = 0;
 
-                            ArrayList tgtAppClientWwnB = new ArrayList();
-                            ArrayList tgtAppClientList = new ArrayList();
+                            ArrayList initClientWwnList = new ArrayList();
+                            ArrayList initClientList = new ArrayList();
 
-                            ArrayList tgtDevClientWwnA = new ArrayList();
-                            ArrayList tgtDevClientList = new ArrayList();
+                            ArrayList tgtClientWwnList = new ArrayList();
+                            ArrayList tgtClientList = new ArrayList();
 
                             cReader = File.OpenText(cFile);
                             while ((rStr = cReader.ReadLine()) != null)
@@ -864,10 +861,10 @@ namespace SsMgmtAgentNamespace
 
                                     string[] dcStep3 = dcStep2.Split("]".ToCharArray());
 
-                                    for (int dcKut = 0; dcKut < (dcStep3.Length - 1); dcKut++)
+                                    for (int dcAtt = 0; dcAtt < (dcStep3.Length - 1); dcAtt++)
                                     {
-                                        string dcStep4 = dcStep3[dcKut].TrimStart("[".ToCharArray());
-                                        switch (dcKut)
+                                        string dcStep4 = dcStep3[dcAtt].TrimStart("[".ToCharArray());
+                                        switch (dcAtt)
                                         {
                                             case 0:
                                                 if (dcStep4.Length > 0)
@@ -882,9 +879,9 @@ namespace SsMgmtAgentNamespace
                                                     byte[] byC = new byte[8];
                                                     Array.Clear(byC, 0, 8);
                                                     ssCovertSzWwnToByWwn(dcStep4, byC, 8);
-                                                    tgtAppClientWwnB.Add(byC);
-                                                    tgtAppClientCnt += 1;
-                                                    tgtAppClientList.Add(dcStep4);
+                                                    initClientWwnList.Add(byC);
+                                                    initClientCnt += 1;
+                                                    initClientList.Add(dcStep4);
                                                 }
                                                 break;
                                             case 5:
@@ -896,9 +893,9 @@ namespace SsMgmtAgentNamespace
                                                     byte[] byC = new byte[8];
                                                     Array.Clear(byC, 0, 8);
                                                     ssCovertSzWwnToByWwn(dcStep4, byC, 8);
-                                                    tgtDevClientWwnA.Add(byC);
-                                                    tgtDevClientCnt += 1;
-                                                    tgtDevClientList.Add(dcStep4);
+                                                    tgtClientWwnList.Add(byC);
+                                                    tgtClientCnt += 1;
+                                                    tgtClientList.Add(dcStep4);
                                                 }
                                                 break;
                                             default:
@@ -914,37 +911,37 @@ namespace SsMgmtAgentNamespace
                             t_binWriter = new BinaryWriter(t_ms);
                             t_binWriter.Write((uint)dc);
                             t_binWriter.Write(deviceClientIndex);
-                            t_binWriter.Write(tgtAppClientCnt);
-                            t_binWriter.Write(tgtDevClientCnt);
+                            t_binWriter.Write(initClientCnt);
+                            t_binWriter.Write(tgtClientCnt);
                             t_binWriter.Write(0);
                             t_binWriter.Write(0);
                             t_currBuffOffset += SIZE_MGMT_RPT_ENGS;
                             t_currBuffLenMax -= SIZE_MGMT_RPT_ENGS;
 
-                            for (int ccT = 0; ccT < tgtAppClientCnt; ccT++)
+                            for (int ic = 0; ic < initClientCnt; ic++)
                             {
                                 t_ms = new MemoryStream(byXmitBuffer, t_currBuffOffset, t_currBuffLenMax);
                                 t_binWriter = new BinaryWriter(t_ms);
-                                byte[] byTAC = (byte[])tgtAppClientWwnB[ccT];
-                                string strTAC = (string)tgtAppClientList[ccT];
-                                t_binWriter.Write((uint)ccT);
+                                byte[] byInitWwn = (byte[])initClientWwnList[ic];
+                                string szInitWwn = (string)initClientList[ic];
+                                t_binWriter.Write((uint)ic);
                                 t_binWriter.Write((uint)0);
-                                t_binWriter.Write(byTAC, 0, 8);
-                                t_binWriter.Write(byTAC, 0, 8);
+                                t_binWriter.Write(byInitWwn, 0, 8);
+                                t_binWriter.Write(byInitWwn, 0, 8);
                                 t_currBuffOffset += SIZE_MGMT_RPT_ENGS;
                                 t_currBuffLenMax -= SIZE_MGMT_RPT_ENGS;
                             }
 
-                            for (int dtc = 0; dtc < tgtDevClientCnt; dtc++)
+                            for (int tc = 0; tc < tgtClientCnt; tc++)
                             {
                                 t_ms = new MemoryStream(byXmitBuffer, t_currBuffOffset, t_currBuffLenMax);
                                 t_binWriter = new BinaryWriter(t_ms);
-                                byte[] byTDC = (byte[])tgtDevClientWwnA[dtc];
-                                string strTDC = (string)tgtDevClientList[dtc];
-                                t_binWriter.Write((uint)dtc);
+                                byte[] byTgtWwn = (byte[])tgtClientWwnList[tc];
+                                string szTgtWwn = (string)tgtClientList[tc];
+                                t_binWriter.Write((uint)tc);
                                 t_binWriter.Write((uint)0);
-                                t_binWriter.Write(byTDC, 0, 8);
-                                t_binWriter.Write(byTDC, 0, 8);
+                                t_binWriter.Write(byTgtWwn, 0, 8);
+                                t_binWriter.Write(byTgtWwn, 0, 8);
                                 t_currBuffOffset += SIZE_MGMT_RPT_ENGS;
                                 t_currBuffLenMax -= SIZE_MGMT_RPT_ENGS;
                             }

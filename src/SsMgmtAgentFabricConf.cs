@@ -86,7 +86,7 @@ namespace SsMgmtAgentNamespace
                 BufferOffset += 16;
                 BufferLen -= 16;
 
-                for (Int32 is1 = 0; is1 < switchCnt; is1++)
+                for (Int32 swIdx = 0; swIdx < switchCnt; swIdx++)
                 {
                     // LOOP THROUGH EACH SWITCH IN THE FABRIC
                     // INITIALIZE VARIABLES
@@ -119,7 +119,7 @@ namespace SsMgmtAgentNamespace
                     String file_path = "";
 
                     // SET THE PATH TO THE SWITCH CONF FILE
-                    file_path = confDir + @"\switch_" + is1 + ".conf";
+                    file_path = confDir + @"\switch_" + swIdx + ".conf";
 
                     // OPEN THE SWITCH CONF FILE
                     Path = file_path;
@@ -253,21 +253,21 @@ namespace SsMgmtAgentNamespace
 
                     if (lineCardCnt > 0)
                     {
-                        for (Int32 is3 = 0; is3 < lineCardCnt; is3++)
+                        for (Int32 lcIdx = 0; lcIdx < lineCardCnt; lcIdx++)
                         {
                             // WRITE OUT ALL THE LINECARDS FOR THIS SWITCH
                             myStreamW = new MemoryStream(byXmitBuffer, BufferOffset, BufferLen);
                             myBWwriteToStream = new BinaryWriter(myStreamW);
-                            myBWwriteToStream.Write((UInt32)is3);
+                            myBWwriteToStream.Write((UInt32)lcIdx);
                             myBWwriteToStream.Write((UInt32)lineCardPortCnt);  // ports on that LC
                             BufferOffset += 8;
                             BufferLen -= 8;
 
                             // WRITE OUT ALL THE PORTS FOR THIS LINECARD
-                            for (Int32 is3a = 0; is3a < lineCardPortCnt; is3a++)
+                            for (Int32 lcPortIdx = 0; lcPortIdx < lineCardPortCnt; lcPortIdx++)
                             {
-                                file_path = confDir + @"\switch_" + is1 + ".conf"; // path
-                                String ss3Text = "linecard[" + is3 + "].port[" + is3a + "]=";
+                                file_path = confDir + @"\switch_" + swIdx + ".conf"; // path
+                                String lcPortText = "linecard[" + lcIdx + "].port[" + lcPortIdx + "]=";
                                 String lclValue = "";
                                 Byte[] lineCardPortWwnByte = new Byte[8];
                                 Byte[] lineCardPortConWwnByte = new Byte[8];
@@ -298,10 +298,10 @@ namespace SsMgmtAgentNamespace
                                     if (!lineInConfFile.Contains("!") && !lineInConfFile.Contains("#") && !lineInConfFile.Contains(";"))
                                     {
                                         String lineToParse = lineInConfFile.Trim();
-                                        if (lineToParse.Contains(ss3Text))
+                                        if (lineToParse.Contains(lcPortText))
                                         {
-                                            lclValue = lineToParse.Substring(ss3Text.Length,
-                                            lineToParse.Length - ss3Text.Length);
+                                            lclValue = lineToParse.Substring(lcPortText.Length,
+                                            lineToParse.Length - lcPortText.Length);
                                             String[] split_values = lclValue.Split("]".ToCharArray());
                                             for (Int32 ii = 0; ii < (split_values.Length - 1); ii++)
                                             {
@@ -312,7 +312,7 @@ namespace SsMgmtAgentNamespace
                                                         if (lcl_value.Length > 0)
                                                         { ssCovertSzWwnToByWwn(lcl_value, lineCardPortWwnByte, 8); }
                                                         else
-                                                        { ssAdjustSwitchPortWwn(is1, is3, is3a, lineCardPortWwnByte); }
+                                                        { ssAdjustSwitchPortWwn(swIdx, lcIdx, lcPortIdx, lineCardPortWwnByte); }
                                                         break;
                                                     case 1:
                                                         if (lcl_value.Length > 0)
@@ -370,7 +370,7 @@ namespace SsMgmtAgentNamespace
                                 // WRITE OUT THE LINECARD PORT DATA
                                 myStreamW = new MemoryStream(byXmitBuffer, BufferOffset, BufferLen);
                                 myBWwriteToStream = new BinaryWriter(myStreamW);
-                                myBWwriteToStream.Write((UInt32)is3a);
+                                myBWwriteToStream.Write((UInt32)lcPortIdx);
                                 myBWwriteToStream.Write((UInt32)portType);
                                 myBWwriteToStream.Write((UInt32)portState);
                                 myBWwriteToStream.Write((UInt32)operStatus);
@@ -403,11 +403,11 @@ namespace SsMgmtAgentNamespace
                     // LOOP THROUGH SW ZONE SETS
                     if (LclZoneSetCnt > 0)
                     {
-                        for (Int32 ii3 = 0; ii3 < LclZoneSetCnt; ii3++)
+                        for (Int32 zsIdx = 0; zsIdx < LclZoneSetCnt; zsIdx++)
                         {
-                            file_path = confDir + @"\switch_" + is1 + ".conf"; // path
-                            String ss3Text = "zs[" + ii3 + "].name=";
-                            String ss4Text = "zs[" + ii3 + "].zone_cnt=";
+                            file_path = confDir + @"\switch_" + swIdx + ".conf"; // path
+                            String zsNameText = "zs[" + zsIdx + "].name=";
+                            String zsZoneCntText = "zs[" + zsIdx + "].zone_cnt=";
                             Byte[] localZoneSetName = new Byte[32];
                             UInt32 LocalZoneCnt = 0;
 
@@ -419,11 +419,11 @@ namespace SsMgmtAgentNamespace
                                 if (!lineInConfFile.Contains("!") && !lineInConfFile.Contains("#") && !lineInConfFile.Contains(";"))
                                 {
                                     String lineToParse = lineInConfFile.Trim();
-                                    if (ssParseStringItem(lineToParse, ss3Text, localZoneSetName, 32) == true)
+                                    if (ssParseStringItem(lineToParse, zsNameText, localZoneSetName, 32) == true)
                                     {
                                         String tempValue = ssByteArrayToString(localZoneSetName, 32);
                                     }
-                                    else if (ssParseIntegerItem(lineToParse, ss4Text, ref LocalZoneCnt) == true)
+                                    else if (ssParseIntegerItem(lineToParse, zsZoneCntText, ref LocalZoneCnt) == true)
                                     {
                                     }
                                     else
@@ -437,7 +437,7 @@ namespace SsMgmtAgentNamespace
                             // WRITE OUT THE ZONE SET DATA 
                             myStreamW = new MemoryStream(byXmitBuffer, BufferOffset, BufferLen);
                             myBWwriteToStream = new BinaryWriter(myStreamW);
-                            myBWwriteToStream.Write((UInt32)ii3);
+                            myBWwriteToStream.Write((UInt32)zsIdx);
                             myBWwriteToStream.Write((UInt32)LocalZoneCnt);
                             myBWwriteToStream.Write((UInt32)0x00000000);   // RESERVED
                             myBWwriteToStream.Write((UInt32)0x00000000);   // RESERVED
@@ -447,12 +447,12 @@ namespace SsMgmtAgentNamespace
 
                             if (LocalZoneCnt > 0)
                             {
-                                for (Int32 ii4 = 0; ii4 < LocalZoneCnt; ii4++)
+                                for (Int32 zoneIdx = 0; zoneIdx < LocalZoneCnt; zoneIdx++)
                                 {
                                     // LOOP THROUGH ZONES
-                                    file_path = confDir + @"\switch_" + is1 + ".conf"; // path
-                                    String ss5Text = "zs[" + ii3 + "].zone[" + ii4 + "].name=";
-                                    String ss6Text = "zs[" + ii3 + "].zone[" + ii4 + "].member_cnt=";
+                                    file_path = confDir + @"\switch_" + swIdx + ".conf"; // path
+                                    String zoneNameText = "zs[" + zsIdx + "].zone[" + zoneIdx + "].name=";
+                                    String zoneMemberCntText = "zs[" + zsIdx + "].zone[" + zoneIdx + "].member_cnt=";
                                     Byte[] localZoneName = new Byte[64];
                                     UInt32 LocalMemberCnt = 0;
 
@@ -464,11 +464,11 @@ namespace SsMgmtAgentNamespace
                                         if (!lineInConfFile.Contains("!") && !lineInConfFile.Contains("#") && !lineInConfFile.Contains(";"))
                                         {
                                             String lineToParse = lineInConfFile.Trim();
-                                            if (ssParseStringItem(lineToParse, ss5Text, localZoneName, 64) == true)
+                                            if (ssParseStringItem(lineToParse, zoneNameText, localZoneName, 64) == true)
                                             {
                                                 String tempValue = ssByteArrayToString(localZoneName, 64);
                                             }
-                                            else if (ssParseIntegerItem(lineToParse, ss6Text, ref LocalMemberCnt) == true)
+                                            else if (ssParseIntegerItem(lineToParse, zoneMemberCntText, ref LocalMemberCnt) == true)
                                             {
                                             }
                                             else
@@ -481,7 +481,7 @@ namespace SsMgmtAgentNamespace
                                     // WRITE OUT THE ZONE DATA           
                                     myStreamW = new MemoryStream(byXmitBuffer, BufferOffset, BufferLen);
                                     myBWwriteToStream = new BinaryWriter(myStreamW);
-                                    myBWwriteToStream.Write((UInt32)ii4);
+                                    myBWwriteToStream.Write((UInt32)zoneIdx);
                                     myBWwriteToStream.Write((UInt32)LocalMemberCnt);
                                     myBWwriteToStream.Write((UInt32)0x00000000); // RESERVED
                                     myBWwriteToStream.Write((UInt32)0x00000000); // RESERVED
@@ -491,17 +491,17 @@ namespace SsMgmtAgentNamespace
 
                                     if (LocalMemberCnt > 0)
                                     {
-                                        for (Int32 ii5 = 0; ii5 < LocalMemberCnt; ii5++)
+                                        for (Int32 memberIdx = 0; memberIdx < LocalMemberCnt; memberIdx++)
                                         {
                                             // LOOP THROUGH MEMBERS
-                                            file_path = confDir + @"\switch_" + is1 + ".conf"; // path
-                                            String ss6aText = "zs[" + ii3 + "].zone[" + ii4 + "].member[" + ii5 + "]=";
+                                            file_path = confDir + @"\switch_" + swIdx + ".conf"; // path
+                                            String zoneMemberText = "zs[" + zsIdx + "].zone[" + zoneIdx + "].member[" + memberIdx + "]=";
                                             Byte[] localMemberName = new Byte[23];
-                                            Byte[] localLbMemberName = new Byte[8];
+                                            Byte[] localMemberWwnByte = new Byte[8];
                                             Array.Clear(switchWwnByte, 0, 8);
                                             Array.Clear(localMemberName, 0, 23);
 
-                                            UInt32 LocalMemberCn2 = 0;
+                                            UInt32 LocalMemberPortId = 0;
                                             String lcl_member_wwn = "";
                                             String lcl_alpha_port_id = "";
                                             Int32 memberType = 0;
@@ -514,18 +514,18 @@ namespace SsMgmtAgentNamespace
                                                 if (!lineInConfFile.Contains("!") && !lineInConfFile.Contains("#") && !lineInConfFile.Contains(";"))
                                                 {
                                                     String lineToParse = lineInConfFile.Trim();
-                                                    if (ssParseStringItem(lineToParse, ss6aText, localMemberName, 23) == true)
+                                                    if (ssParseStringItem(lineToParse, zoneMemberText, localMemberName, 23) == true)
                                                     {
-                                                        if (lineToParse.Length == (ss6aText.Length + 23))
+                                                        if (lineToParse.Length == (zoneMemberText.Length + 23))
                                                         {
                                                             lcl_member_wwn = ssByteArrayToString(localMemberName, 23);
-                                                            ssCovertSzWwnToByWwn(lcl_member_wwn, localLbMemberName, 8);
+                                                            ssCovertSzWwnToByWwn(lcl_member_wwn, localMemberWwnByte, 8);
                                                             memberType = 1;
                                                         }
-                                                        else if (lineToParse.Length == (ss6aText.Length + 6))
+                                                        else if (lineToParse.Length == (zoneMemberText.Length + 6))
                                                         {
                                                             lcl_alpha_port_id = ssByteArrayToString(localMemberName, 6);
-                                                            LocalMemberCn2 = Convert.ToUInt32(lcl_alpha_port_id, 16);
+                                                            LocalMemberPortId = Convert.ToUInt32(lcl_alpha_port_id, 16);
                                                             memberType = 2;
                                                         }
                                                     }
@@ -539,11 +539,11 @@ namespace SsMgmtAgentNamespace
                                             // WRITE OUT THE ZONE MEMBER DATA           
                                             myStreamW = new MemoryStream(byXmitBuffer, BufferOffset, BufferLen);
                                             myBWwriteToStream = new BinaryWriter(myStreamW);
-                                            myBWwriteToStream.Write((UInt32)ii5);
+                                            myBWwriteToStream.Write((UInt32)memberIdx);
                                             myBWwriteToStream.Write((UInt32)memberType);
-                                            myBWwriteToStream.Write((UInt32)LocalMemberCn2);
+                                            myBWwriteToStream.Write((UInt32)LocalMemberPortId);
                                             myBWwriteToStream.Write((UInt32)0x00000000);  // RESERVED
-                                            myBWwriteToStream.Write(localLbMemberName, 0, 8);
+                                            myBWwriteToStream.Write(localMemberWwnByte, 0, 8);
                                             BufferOffset += (Int32)SIZE_MGMT_RPT_ENGS;
                                             BufferLen -= (Int32)SIZE_MGMT_RPT_ENGS;
 

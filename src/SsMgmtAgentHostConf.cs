@@ -603,21 +603,21 @@ namespace SsMgmtAgentNamespace
                             byte[] byWWPN = new byte[8];
                             byte[] byWWNN = new byte[8];
 
-                            UInt32 ipClassType = 0;
-                            UInt32 ipv4Addr = 0;
-                            UInt32 ipv4SubNet = 0;
-                            UInt32 ipv4Gateway = 0;
-                            UInt32 ipv6PreFixLen = 0;
-                            UInt32 ipv6Addr0 = 0;
-                            UInt32 ipv6Addr1 = 0;
-                            UInt32 ipv6Addr2 = 0;
-                            UInt32 ipv6Addr3 = 0;
+                            UInt32 portType = 0;
+                            UInt32 rxBufCnt = 0;
+                            UInt32 exchCnt = 0;
+                            UInt32 execution = 0;
+                            UInt32 connMode = 0;
+                            UInt32 dataRate = 0;
+                            UInt32 frameSize = 0;
+                            UInt32 tgtLuns = 0;
+                            UInt32 function = 0;
 
                             System.Array.Clear(byWWPN, 0, 8);
                             System.Array.Clear(byWWNN, 0, 8);
 
                             string szAdapterPortWWNN = "";
-                            string szIpAddress = "";
+                            string szPortAtts = "";
 
                             // Read Host Configuration
                             fName = engineDirEtc + "\\host_" + i + ".conf";
@@ -635,22 +635,22 @@ namespace SsMgmtAgentNamespace
                                 // adapter[j].port[k]=
                                 if (trimmedLine.Contains(strP))
                                 {
-                                    szIpAddress = trimmedLine.Substring(strP.Length,
+                                    szPortAtts = trimmedLine.Substring(strP.Length,
                                         trimmedLine.Length - strP.Length);
 
-                                    string[] ipAttTextGrouped = szIpAddress.Split("]".ToCharArray());
+                                    string[] portAttTextGrouped = szPortAtts.Split("]".ToCharArray());
 
-                                    for (int l = 0; l < (ipAttTextGrouped.Length - 1); l ++)
+                                    for (int l = 0; l < (portAttTextGrouped.Length - 1); l ++)
                                     { // Port Attribute for loop
 
-                                        string szIpAttText = ipAttTextGrouped[l].TrimStart("[".ToCharArray());
+                                        string szPortAttText = portAttTextGrouped[l].TrimStart("[".ToCharArray());
 
                                         switch (l)
                                         {
                                         case 0: // WorldWide Port Name
-                                            if (szIpAttText.Length > 0)
+                                            if (szPortAttText.Length > 0)
                                             {
-                                                ssCovertSzWwnToByWwn(szIpAttText, byWWPN, 8);
+                                                ssCovertSzWwnToByWwn(szPortAttText, byWWPN, 8);
                                             }
                                             else
                                             {
@@ -658,71 +658,71 @@ namespace SsMgmtAgentNamespace
                                             }
                                             break;
                                         case 1: // WorldWide Node Name
-                                            if (szIpAttText.Length > 0)
+                                            if (szPortAttText.Length > 0)
                                             {
-                                                ssCovertSzWwnToByWwn(szIpAttText, byWWNN, 8);
+                                                ssCovertSzWwnToByWwn(szPortAttText, byWWNN, 8);
                                             }
                                             else
                                             {
                                                 ssAdjustHostWwn(i, j, k, (int)adapterVendor, false, byWWNN);
                                             }
                                             break;
-                                        case 2: // ipCLassType
-                                            if (szIpAttText.Length > 0)
+                                        case 2: // portType
+                                            if (szPortAttText.Length > 0)
                                             {
-                                                ipClassType = (UInt32)Convert.ToInt32(szIpAttText);
+                                                portType = (UInt32)Convert.ToInt32(szPortAttText);
                                             }
                                             break;
-                                        case 3: // ipv4Addr
-                                            if (szIpAttText.Length > 0)
+                                        case 3: // rxBufCnt
+                                            if (szPortAttText.Length > 0)
                                             {
-                                                ipv4Addr = (UInt32)Convert.ToInt32(szIpAttText);
+                                                rxBufCnt = (UInt32)Convert.ToInt32(szPortAttText);
                                             }
                                             break;
-                                        case 4: // ipv4SubNet
-                                            if (szIpAttText.Length > 0)
+                                        case 4: // exchCnt
+                                            if (szPortAttText.Length > 0)
                                             {
-                                                ipv4SubNet = (UInt32)Convert.ToInt32(szIpAttText);
+                                                exchCnt = (UInt32)Convert.ToInt32(szPortAttText);
                                             }
                                             break;
-                                        case 5: // ipv4Gateway
-                                            if (szIpAttText.Length > 0)
+                                        case 5: // execution
+                                            if (szPortAttText.Length > 0)
                                             {
-                                                ipv4Gateway = (UInt32)Convert.ToInt32(szIpAttText);
+                                                execution = (UInt32)Convert.ToInt32(szPortAttText);
                                             }
                                             break;
-                                        case 6: // ipv6PreFixLen
-                                            if (szIpAttText.Length > 0)
+                                        case 6: // connMode
+                                            if (szPortAttText.Length > 0)
                                             {
-                                                ipv6PreFixLen = (UInt32)Convert.ToInt32(szIpAttText);
+                                                connMode = (UInt32)Convert.ToInt32(szPortAttText);
                                             }
                                             break;
-                                        case 7: // ipv6Addr0
-                                            if (szIpAttText.Length > 0)
+                                        case 7: // dataRate
+                                            if (szPortAttText.Length > 0)
                                             {
-                                                ipv6Addr0 = (UInt32)Convert.ToInt32(szIpAttText);
+                                                dataRate = (UInt32)Convert.ToInt32(szPortAttText);
                                             }
                                             break;
-                                        case 8: // ipv6Addr1
-                                            if (szIpAttText.Length > 0)
+                                        case 8: // frameSize
+                                            if (szPortAttText.Length > 0)
                                             {
-                                                ipv6Addr1 = (UInt32)Convert.ToInt32(szIpAttText);
+                                                frameSize = (UInt32)Convert.ToInt32(szPortAttText);
                                             }
                                             break;
-                                        case 9: // ipv6Addr2
-                                            if (szIpAttText.Length > 0)
+                                        case 9: // tgtLuns
+                                            if (szPortAttText.Length > 0)
                                             {
-                                                ipv6Addr2 = (UInt32)Convert.ToInt32(szIpAttText);
+                                                tgtLuns = (UInt32)Convert.ToInt32(szPortAttText);
                                             }
                                             break;
-                                        case 10: // ipv6Addr3
-                                            if (szIpAttText.Length > 0)
+                                        case 10: // function
+                                            if (szPortAttText.Length > 0)
                                             {
-                                                ipv6Addr3 = (UInt32)Convert.ToInt32(szIpAttText);
+                                                function = (UInt32)Convert.ToInt32(szPortAttText);
                                             }
                                             break;
                                         } // end of [swtich]
-                                    } // end of [for (int l = 0; l < (ipAttTextGrouped.Length - 1); l ++)]
+                                    } // end of [for (int l = 0; l < (portAttTextGrouped.Length - 1); l ++)]
 
                                     break;
                                 } // [if (trimmedLine.Contains(strP))]
@@ -738,15 +738,15 @@ namespace SsMgmtAgentNamespace
                             brEngineXmitBuffer = new BinaryWriter(msEngineXmitBuffer);
 
                             brEngineXmitBuffer.Write((UInt32)k);
-                            brEngineXmitBuffer.Write(ipClassType);
-                            brEngineXmitBuffer.Write(ipv4Addr);
-                            brEngineXmitBuffer.Write(ipv4SubNet);
-                            brEngineXmitBuffer.Write(ipv4Gateway);
-                            brEngineXmitBuffer.Write(ipv6PreFixLen);
-                            brEngineXmitBuffer.Write(ipv6Addr0);
-                            brEngineXmitBuffer.Write(ipv6Addr1);
-                            brEngineXmitBuffer.Write(ipv6Addr2);
-                            brEngineXmitBuffer.Write(ipv6Addr3);
+                            brEngineXmitBuffer.Write(portType);
+                            brEngineXmitBuffer.Write(rxBufCnt);
+                            brEngineXmitBuffer.Write(exchCnt);
+                            brEngineXmitBuffer.Write(execution);
+                            brEngineXmitBuffer.Write(connMode);
+                            brEngineXmitBuffer.Write(dataRate);
+                            brEngineXmitBuffer.Write(frameSize);
+                            brEngineXmitBuffer.Write(tgtLuns);
+                            brEngineXmitBuffer.Write(function);
                             brEngineXmitBuffer.Write((UInt32)0); // Reserved
                             brEngineXmitBuffer.Write((UInt32)0); // Reserved
 
@@ -766,21 +766,21 @@ namespace SsMgmtAgentNamespace
 
                         string strP = "io_gen[" + j + "]=";
 
-                        UInt32 ssBlockSize = 0;
-                        UInt32 pattern = 0;
-                        UInt32 intervalTime = 0;
-                        UInt32 iosPerSecond = 0;
-                        UInt32 accessRatio = 0;
-                        UInt32 sequentialRatio = 0;
-                        UInt32 XTimes = 0;
-                        UInt32 maxIoPerBurst = 0;
-                        UInt32 destIpAddress = 0;
+                        UInt32 maxSec = 0;
+                        UInt32 startSec = 0;
+                        UInt32 numOutstd = 0;
+                        UInt32 ioSize = 0;
+                        UInt32 sizeUnit = 0;
+                        UInt32 seqRatio = 0;
+                        UInt32 rdRatio = 0;
+                        UInt32 burstLen = 0;
+                        UInt32 burstDelay = 0;
 
-                        byte[] byTargetWWPN = new byte[8];
-                        System.Array.Clear(byTargetWWPN, 0, 8);
+                        byte[] byLunWwn = new byte[8];
+                        System.Array.Clear(byLunWwn, 0, 8);
 
-                        string szTargetWWPN = "";
-                        string szIpAddress = "";
+                        string szLunWwn = "";
+                        string szIoGenAtts = "";
 
                         // Read Host Configuration
                         fName = engineDirEtc + "\\host_" + i + ".conf";
@@ -798,10 +798,10 @@ namespace SsMgmtAgentNamespace
                             // io_gen[j]=
                             if (trimmedLine.Contains(strP))
                             {
-                                szIpAddress = trimmedLine.Substring(strP.Length,
+                                szIoGenAtts = trimmedLine.Substring(strP.Length,
                                     trimmedLine.Length - strP.Length);
 
-                                string[] ioGenAttTextGrouped = szIpAddress.Split("]".ToCharArray());
+                                string[] ioGenAttTextGrouped = szIoGenAtts.Split("]".ToCharArray());
 
                                 for (int l = 0; l < (ioGenAttTextGrouped.Length - 1); l ++)
                                 { // ioGen Attribute for loop
@@ -809,64 +809,64 @@ namespace SsMgmtAgentNamespace
                                     string szIoGenAttText = ioGenAttTextGrouped[l].TrimStart("[".ToCharArray());
                                     switch (l)
                                     {
-                                    case 0: // Target WorldWide Port Name
+                                    case 0: // LUN WorldWide Name
                                         if (szIoGenAttText.Length > 0)
                                         {
-                                            ssCovertSzWwnToByWwn(szIoGenAttText, byTargetWWPN, 8);
+                                            ssCovertSzWwnToByWwn(szIoGenAttText, byLunWwn, 8);
                                         }
                                         break;
-                                    case 1: // Block Size
+                                    case 1: // maxSec
                                         if (szIoGenAttText.Length > 0)
                                         {
-                                            ssBlockSize = (UInt32)Convert.ToInt32(szIoGenAttText);
+                                            maxSec = (UInt32)Convert.ToInt32(szIoGenAttText);
                                         }
                                         break;
-                                    case 2: // Pattern
+                                    case 2: // startSec
                                         if (szIoGenAttText.Length > 0)
                                         {
-                                            pattern = (UInt32)Convert.ToInt32(szIoGenAttText);
+                                            startSec = (UInt32)Convert.ToInt32(szIoGenAttText);
                                         }
                                         break;
-                                    case 3: // Interval Time
+                                    case 3: // numOutstd
                                         if (szIoGenAttText.Length > 0)
                                         {
-                                            intervalTime = (UInt32)Convert.ToInt32(szIoGenAttText);
+                                            numOutstd = (UInt32)Convert.ToInt32(szIoGenAttText);
                                         }
                                         break;
-                                    case 4 : // IO Operation Per Second 
+                                    case 4 : // ioSize
                                         if (szIoGenAttText.Length > 0)
                                         {
-                                            iosPerSecond = (UInt32)Convert.ToInt32(szIoGenAttText);
+                                            ioSize = (UInt32)Convert.ToInt32(szIoGenAttText);
                                         }
                                         break;
-                                    case 5: // Access Ratio
+                                    case 5: // sizeUnit
                                         if (szIoGenAttText.Length > 0)
                                         {
-                                            accessRatio = (UInt32)Convert.ToInt32(szIoGenAttText);
+                                            sizeUnit = (UInt32)Convert.ToInt32(szIoGenAttText);
                                         }
                                         break;
-                                    case 6: // Sequential Ratio
+                                    case 6: // seqRatio
                                         if (szIoGenAttText.Length > 0)
                                         {
-                                            sequentialRatio = (UInt32)Convert.ToInt32(szIoGenAttText);
+                                            seqRatio = (UInt32)Convert.ToInt32(szIoGenAttText);
                                         }
                                         break;
-                                    case 7: // XTimes
+                                    case 7: // rdRatio
                                         if (szIoGenAttText.Length > 0)
                                         {
-                                            XTimes = (UInt32)Convert.ToInt32(szIoGenAttText);
+                                            rdRatio = (UInt32)Convert.ToInt32(szIoGenAttText);
                                         }
                                         break;
-                                    case 8: // Max Io Per Burst
+                                    case 8: // burstLen
                                         if (szIoGenAttText.Length > 0)
                                         {
-                                            maxIoPerBurst = (UInt32)Convert.ToInt32(szIoGenAttText);
+                                            burstLen = (UInt32)Convert.ToInt32(szIoGenAttText);
                                         }
                                         break;
-                                    case 9: // Dest Ip Address
+                                    case 9: // burstDelay
                                         if (szIoGenAttText.Length > 0)
                                         {
-                                            destIpAddress = (UInt32)Convert.ToInt32(szIoGenAttText);
+                                            burstDelay = (UInt32)Convert.ToInt32(szIoGenAttText);
                                         }
                                         break;
                                     } // end of [swtich]
@@ -878,26 +878,26 @@ namespace SsMgmtAgentNamespace
 
                         sr.Close();
 
-                        ssConvertByWwnToSzWwn(byTargetWWPN, ref szTargetWWPN, 8);
+                        ssConvertByWwnToSzWwn(byLunWwn, ref szLunWwn, 8);
 
                         msEngineXmitBuffer = new MemoryStream(byXmitBuffer, engineBuffOffset, engineBuffLen);
                         brEngineXmitBuffer = new BinaryWriter(msEngineXmitBuffer);
 
                         brEngineXmitBuffer.Write((UInt32)j);
-                        brEngineXmitBuffer.Write(ssBlockSize);
-                        brEngineXmitBuffer.Write(pattern);
-                        brEngineXmitBuffer.Write(intervalTime);
-                        brEngineXmitBuffer.Write(iosPerSecond);
-                        brEngineXmitBuffer.Write(accessRatio);
-                        brEngineXmitBuffer.Write(sequentialRatio);
-                        brEngineXmitBuffer.Write(XTimes);
-                        brEngineXmitBuffer.Write(maxIoPerBurst);
-                        brEngineXmitBuffer.Write(destIpAddress);
+                        brEngineXmitBuffer.Write(maxSec);
+                        brEngineXmitBuffer.Write(startSec);
+                        brEngineXmitBuffer.Write(numOutstd);
+                        brEngineXmitBuffer.Write(ioSize);
+                        brEngineXmitBuffer.Write(sizeUnit);
+                        brEngineXmitBuffer.Write(seqRatio);
+                        brEngineXmitBuffer.Write(rdRatio);
+                        brEngineXmitBuffer.Write(burstLen);
+                        brEngineXmitBuffer.Write(burstDelay);
 
                         brEngineXmitBuffer.Write((UInt32)0);
                         brEngineXmitBuffer.Write((UInt32)0);
 
-                        brEngineXmitBuffer.Write(byTargetWWPN, 0, 8);
+                        brEngineXmitBuffer.Write(byLunWwn, 0, 8);
                         engineBuffOffset += 56;
                         engineBuffLen -= 56;
 

@@ -12,10 +12,10 @@ namespace SsMgmtAgentNamespace
 			SsMgmtConfigEngineHeader confEngHdr, string engineDir, ref uint status,
 			ref uint strLen, ref byte[] byExp)
 		{
-			StreamWriter genInd_sw = null;
-			bool bGenInd_swOpened = false;
-			StreamReader oldGenInd_sr = null;
-			bool bOldGenInd_srOpened = false;
+			StreamWriter ned_sw = null;
+			bool bNed_swOpened = false;
+			StreamReader oldNed_sr = null;
+			bool bOldNed_srOpened = false;
 			try
 			{
 				string etcDir = engineDir + "\\etc";
@@ -73,33 +73,33 @@ namespace SsMgmtAgentNamespace
 				if (confEngHdr.m_generalData != null)
 				{
 					ArrayList fxNxLinkList = new ArrayList();
-					string genInd_fn = engineDir + "\\SimSANs_v3.ned";
-					string oldGenInd_fn = genInd_fn + "_bak";
-					if (File.Exists(oldGenInd_fn))
-						File.Delete(oldGenInd_fn);
-					if (File.Exists(genInd_fn))
-						File.Move(genInd_fn, oldGenInd_fn);
-					if (File.Exists(genInd_fn))
-						File.Delete(genInd_fn);
-					FileInfo fileInfo = new FileInfo(genInd_fn);
-					genInd_sw = fileInfo.CreateText();
-					bGenInd_swOpened = true;
-					oldGenInd_sr = File.OpenText(oldGenInd_fn);
-					bOldGenInd_srOpened = true;
+					string ned_fn = engineDir + "\\SimSANs_v3.ned";
+					string oldNed_fn = ned_fn + "_bak";
+					if (File.Exists(oldNed_fn))
+						File.Delete(oldNed_fn);
+					if (File.Exists(ned_fn))
+						File.Move(ned_fn, oldNed_fn);
+					if (File.Exists(ned_fn))
+						File.Delete(ned_fn);
+					FileInfo fileInfo = new FileInfo(ned_fn);
+					ned_sw = fileInfo.CreateText();
+					bNed_swOpened = true;
+					oldNed_sr = File.OpenText(oldNed_fn);
+					bOldNed_srOpened = true;
 					string line = null;
 					bool bBeginMatrixBlock = false;
 					string szBeginMatrixBlock =
 						"        //DO NOT DELETE THIS LINE: Matrix Connectivity Start";
 					string szEndMatrixBlock =
 						"        //DO NOT DELETE THIS LINE: Matrix Connectivity End";
-					while ((line = oldGenInd_sr.ReadLine()) != null)
+					while ((line = oldNed_sr.ReadLine()) != null)
 					{
 						string tmpLine;
 						tmpLine = ssGetNonWhiteSpaceString(line, line.Length);
 						if (tmpLine == "//DONOTDELETETHISLINE:MatrixConnectivityStart")
 						{
 							bBeginMatrixBlock = true;
-							genInd_sw.WriteLine(szBeginMatrixBlock);
+							ned_sw.WriteLine(szBeginMatrixBlock);
 						}
 						else if (tmpLine == "//DONOTDELETETHISLINE:MatrixConnectivityEnd")
 						{
@@ -107,37 +107,37 @@ namespace SsMgmtAgentNamespace
 							int i;
 							for (i = 0; i < confEngHdr.m_generalData.m_mxLinkList.Count; i++)
 							{
-								SsMgmtConfigEngineOneMatrixLink oneMathLink1 =
+								SsMgmtConfigEngineOneMatrixLink oneMxLink1 =
 									(SsMgmtConfigEngineOneMatrixLink)
 										confEngHdr.m_generalData.m_mxLinkList[i];
-								if (oneMathLink1.m_linkType == (uint)MgmtConn.SsMcLinkType.SS_MGMT_CONN_NLINK_TYPE_HOST_FAB)
+								if (oneMxLink1.m_linkType == (uint)MgmtConn.SsMcLinkType.SS_MGMT_CONN_NLINK_TYPE_HOST_FAB)
 								{
-									SsMgmtConfigEngineOneMatrixLink cloneMathLink1 =
-										(SsMgmtConfigEngineOneMatrixLink)oneMathLink1.Clone();
-									fxNxLinkList.Add(cloneMathLink1);
+									SsMgmtConfigEngineOneMatrixLink cloneMxLink1 =
+										(SsMgmtConfigEngineOneMatrixLink)oneMxLink1.Clone();
+									fxNxLinkList.Add(cloneMxLink1);
 								}
 							}
 							for (i = 0; i < confEngHdr.m_generalData.m_mxLinkList.Count; i++)
 							{
-								SsMgmtConfigEngineOneMatrixLink oneMathLink2 =
+								SsMgmtConfigEngineOneMatrixLink oneMxLink2 =
 									(SsMgmtConfigEngineOneMatrixLink)
 										confEngHdr.m_generalData.m_mxLinkList[i];
-								if (oneMathLink2.m_linkType == (uint)MgmtConn.SsMcLinkType.SS_MGMT_CONN_NLINK_TYPE_DEV_FAB)
+								if (oneMxLink2.m_linkType == (uint)MgmtConn.SsMcLinkType.SS_MGMT_CONN_NLINK_TYPE_DEV_FAB)
 								{
-									SsMgmtConfigEngineOneMatrixLink cloneMathLink2 =
-										(SsMgmtConfigEngineOneMatrixLink)oneMathLink2.Clone();
-									fxNxLinkList.Add(cloneMathLink2);
+									SsMgmtConfigEngineOneMatrixLink cloneMxLink2 =
+										(SsMgmtConfigEngineOneMatrixLink)oneMxLink2.Clone();
+									fxNxLinkList.Add(cloneMxLink2);
 								}
 							}
 
 							// write the collected links
 							for (i = 0; i < fxNxLinkList.Count; i++)
 							{
-								SsMgmtConfigEngineOneMatrixLink oneMathLink =
+								SsMgmtConfigEngineOneMatrixLink oneMxLink =
 									(SsMgmtConfigEngineOneMatrixLink)fxNxLinkList[i];
-								uint linkType = oneMathLink.m_linkType;
-								uint fx_port_id = oneMathLink.m_fxMxPort;
-								uint nx_port_id = oneMathLink.m_nxMxPort;
+								uint linkType = oneMxLink.m_linkType;
+								uint fx_port_id = oneMxLink.m_fxMxPort;
+								uint nx_port_id = oneMxLink.m_nxMxPort;
 								string line1 = "";
 								string line2 = "";
 								switch (linkType)
@@ -173,30 +173,30 @@ namespace SsMgmtAgentNamespace
 								{
 									if ((line1 != "") && (line2 != ""))
 									{
-										genInd_sw.WriteLine(line1);
-										genInd_sw.WriteLine(line2);
+										ned_sw.WriteLine(line1);
+										ned_sw.WriteLine(line2);
 									}
 
 								}
 							}
 							// link block end
-							genInd_sw.WriteLine(szEndMatrixBlock);
+							ned_sw.WriteLine(szEndMatrixBlock);
 							bBeginMatrixBlock = false;
 						}
 						else
 						{
 							if (!bBeginMatrixBlock)
 							{
-								genInd_sw.WriteLine(line);
+								ned_sw.WriteLine(line);
 							}
 						}
 					}
-					genInd_sw.Close();
-					bGenInd_swOpened = false;
-					oldGenInd_sr.Close();
-					bOldGenInd_srOpened = false;
-					if (File.Exists(oldGenInd_fn))
-						File.Delete(oldGenInd_fn);
+					ned_sw.Close();
+					bNed_swOpened = false;
+					oldNed_sr.Close();
+					bOldNed_srOpened = false;
+					if (File.Exists(oldNed_fn))
+						File.Delete(oldNed_fn);
 				}
 
 				// 4. host info
@@ -625,18 +625,18 @@ namespace SsMgmtAgentNamespace
 			}
 			catch (Exception exc)
 			{
-				if (genInd_sw != null)
+				if (ned_sw != null)
 				{
-					if (bGenInd_swOpened)
+					if (bNed_swOpened)
 					{
-						genInd_sw.Close();
+						ned_sw.Close();
 					}
 				}
-				if (oldGenInd_sr != null)
+				if (oldNed_sr != null)
 				{
-					if (bOldGenInd_srOpened)
+					if (bOldNed_srOpened)
 					{
-						oldGenInd_sr.Close();
+						oldNed_sr.Close();
 					}
 				}
 

@@ -71,18 +71,18 @@ namespace SsMgmtAgentNamespace
             m_byOptName = brBuffer.ReadBytes(32);
             m_byCpuDescr = brBuffer.ReadBytes(128);
 
-            char[] cThAliasName = new char[32];
+            char[] cThOptName = new char[32];
             System.Text.Decoder encoding =
                 System.Text.Encoding.UTF8.GetDecoder();
-            encoding.GetChars(m_byOptName, 0, 32, cThAliasName, 0);
-            string szOptName = new string(cThAliasName);
+            encoding.GetChars(m_byOptName, 0, 32, cThOptName, 0);
+            string szOptName = new string(cThOptName);
             m_szOptName = szOptName;
 
-            char[] cThAliasAddr = new char[128];
+            char[] cThCpuDescr = new char[128];
             System.Text.Decoder encoding_1 =
                 System.Text.Encoding.UTF8.GetDecoder();
-            encoding_1.GetChars(m_byCpuDescr, 0, 128, cThAliasAddr, 0);
-            string szCpuDescr = new string(cThAliasAddr);
+            encoding_1.GetChars(m_byCpuDescr, 0, 128, cThCpuDescr, 0);
+            string szCpuDescr = new string(cThCpuDescr);
             m_szCpuDescr = szCpuDescr;
 
             cnt += 224;

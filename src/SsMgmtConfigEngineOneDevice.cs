@@ -71,25 +71,25 @@ namespace SsMgmtAgentNamespace
             m_byChipCpuName = brBuffer.ReadBytes(32);
             m_byAliasName = brBuffer.ReadBytes(32);
 
-            char[] cThAliasName = new char[32];
+            char[] cThDeviceCpuName = new char[32];
             System.Text.Decoder encoding =
                 System.Text.Encoding.UTF8.GetDecoder();
-            encoding.GetChars(m_byDeviceCpuName, 0, 32, cThAliasName, 0);
-            string szDeviceCpuName = new string(cThAliasName);
+            encoding.GetChars(m_byDeviceCpuName, 0, 32, cThDeviceCpuName, 0);
+            string szDeviceCpuName = new string(cThDeviceCpuName);
             m_szDeviceCpuName = szDeviceCpuName;
 
-            char[] cThAliasName_1 = new char[32];
+            char[] cThChipCpuName = new char[32];
             System.Text.Decoder encoding_1 =
                 System.Text.Encoding.UTF8.GetDecoder();
-            encoding_1.GetChars(m_byChipCpuName, 0, 32, cThAliasName_1, 0);
-            string szChipCpuName = new string(cThAliasName_1);
+            encoding_1.GetChars(m_byChipCpuName, 0, 32, cThChipCpuName, 0);
+            string szChipCpuName = new string(cThChipCpuName);
             m_szChipCpuName = szChipCpuName;
 
-            char[] cThAliasName_2 = new char[32];
+            char[] cThAliasName = new char[32];
             System.Text.Decoder encoding_2 =
                 System.Text.Encoding.UTF8.GetDecoder();
-            encoding_2.GetChars(m_byAliasName, 0, 32, cThAliasName_2, 0);
-            string szAliasName = new string(cThAliasName_2);
+            encoding_2.GetChars(m_byAliasName, 0, 32, cThAliasName, 0);
+            string szAliasName = new string(cThAliasName);
             m_szAliasName = szAliasName;
 
             if (m_chipCnt > 0) {
