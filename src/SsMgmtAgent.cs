@@ -842,7 +842,7 @@ namespace SsMgmtAgentNamespace
 
                       cmndCtrlPkt.m_getData(dataBuff, SIZE_MGMT_HEADER);
 
-                      if (cmndCtrlPkt.m_sigature != 0x5185A003)
+                      if (cmndCtrlPkt.m_sigature != SsCmndCtrlSimple.SS_CMND_CTRL_SIG)
                       {
                           throw new Exception("non-CmndCtrl packet received");
                       }

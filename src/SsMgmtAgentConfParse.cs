@@ -260,7 +260,7 @@ namespace SsMgmtAgentNamespace
                 messageSize = 0;
 
                 // These message reported by the engine has Fixed-Length
-                // The size of the overall message is SIZE_MGMT_RPT_ENGS(24) Bytes
+                // The size of the overall message is SIZE_MGMT_CONFIG_ENGINE_ONE_MATRIX_LINK(24) Bytes
                 nedFileStr = engineDir + "\\SimSANs_v3.ned";
 
                 // Parse the .ned file to get the connectivity information.
@@ -318,8 +318,8 @@ namespace SsMgmtAgentNamespace
 
                 // We are using a 8B record instead a single 4B record
                 // So we need to move by 8B
-                currentOffset = currentOffset + 8;
-                currentBuffLenMax = currentBuffLenMax - 8;
+                currentOffset = currentOffset + SsMgmtConst.SIZE_MGMT_CONFIG_ENGINE_GENERAL_PROP_HEADER;
+                currentBuffLenMax = currentBuffLenMax - SsMgmtConst.SIZE_MGMT_CONFIG_ENGINE_GENERAL_PROP_HEADER;
                 // Send the parts information too
                 for (int k = 0 ; k < (int)generalData.m_mxLinkList.Count ; k++)
                 {
@@ -333,8 +333,8 @@ namespace SsMgmtAgentNamespace
                     writer.Write(linkTmp.m_fxMxPort);
                     writer.Write((uint)(0));
                     writer.Write((uint)(0));
-                    currentOffset = currentOffset + SIZE_MGMT_RPT_ENGS;
-                    currentBuffLenMax = currentBuffLenMax - SIZE_MGMT_RPT_ENGS;
+                    currentOffset = currentOffset + SsMgmtConst.SIZE_MGMT_CONFIG_ENGINE_ONE_MATRIX_LINK;
+                    currentBuffLenMax = currentBuffLenMax - SsMgmtConst.SIZE_MGMT_CONFIG_ENGINE_ONE_MATRIX_LINK;
 
                 }
 

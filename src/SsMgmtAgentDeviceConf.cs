@@ -369,8 +369,8 @@ namespace SsMgmtAgentNamespace
                 t_binWriter.Write((uint)cpuOpsDevice.Count);
                 t_binWriter.Write((uint)cpuOpsChip.Count);
                 t_binWriter.Write((uint)0);
-                t_currBuffOffset += 16;
-                t_currBuffLenMax -= 16;
+                t_currBuffOffset += SsMgmtConst.SIZE_MGMT_CONFIG_ENGINE_DEVICE_PROP_HEADER;
+                t_currBuffLenMax -= SsMgmtConst.SIZE_MGMT_CONFIG_ENGINE_DEVICE_PROP_HEADER;
 
                 for (int di = 0; di < deviceCnt; di++)           // device index
                 {
@@ -512,8 +512,8 @@ namespace SsMgmtAgentNamespace
                     t_binWriter.Write(deviceCpuName, 0, 32);
                     t_binWriter.Write(chipCpuName, 0, 32);
                     t_binWriter.Write(deviceName, 0, 32);
-                    t_currBuffOffset += 144;
-                    t_currBuffLenMax -= 144;
+                    t_currBuffOffset += SsMgmtConst.SIZE_MGMT_CONFIG_ENGINE_ONE_DEVICE;
+                    t_currBuffLenMax -= SsMgmtConst.SIZE_MGMT_CONFIG_ENGINE_ONE_DEVICE;
 
                     ///////////////////////////////////////////////////////////////////////////////////////////////////////////
 
@@ -527,8 +527,8 @@ namespace SsMgmtAgentNamespace
                             t_binWriter = new BinaryWriter(t_ms);
                             t_binWriter.Write((uint)(chi));                // fixed
                             t_binWriter.Write(chipPortCnt);
-                            t_currBuffOffset += 8;
-                            t_currBuffLenMax -= 8;
+                            t_currBuffOffset += SsMgmtConst.SIZE_MGMT_CONFIG_ENGINE_ONE_DEVICE_CHIP;
+                            t_currBuffLenMax -= SsMgmtConst.SIZE_MGMT_CONFIG_ENGINE_ONE_DEVICE_CHIP;
 
                             for (int cp = 0; cp < chipPortCnt; cp++)
                             {
@@ -655,8 +655,8 @@ namespace SsMgmtAgentNamespace
                                 t_binWriter.Write(cpWwpn, 0, 8);
                                 t_binWriter.Write(cpWwnn, 0, 8);
 
-                                t_currBuffOffset += 64;
-                                t_currBuffLenMax -= 64;
+                                t_currBuffOffset += SsMgmtConst.SIZE_MGMT_CONFIG_ENGINE_ONE_DEVICE_CHIP_PORT;
+                                t_currBuffLenMax -= SsMgmtConst.SIZE_MGMT_CONFIG_ENGINE_ONE_DEVICE_CHIP_PORT;
                             }
                         }
                     }
@@ -814,8 +814,8 @@ namespace SsMgmtAgentNamespace
                             t_binWriter.Write(stdInqString, 0, 32);
                             t_binWriter.Write(deviceLunWwn, 0, 8);
 
-                            t_currBuffOffset += 104;
-                            t_currBuffLenMax -= 104;
+                            t_currBuffOffset += SsMgmtConst.SIZE_MGMT_CONFIG_ENGINE_ONE_DEVICE_LUN;
+                            t_currBuffLenMax -= SsMgmtConst.SIZE_MGMT_CONFIG_ENGINE_ONE_DEVICE_LUN;
 
                             for (int ti = 0; ti < tgtLunClntCnt; ti++)
                             {
@@ -825,8 +825,8 @@ namespace SsMgmtAgentNamespace
                                 t_binWriter.Write(lunClientIds[ti]);
                                 t_binWriter.Write(0);
                                 t_binWriter.Write(0);
-                                t_currBuffOffset += 16;
-                                t_currBuffLenMax -= 16;
+                                t_currBuffOffset += SsMgmtConst.SIZE_MGMT_CONFIG_ENGINE_ONE_DEVICE_LUN_ASS_CLIENT;
+                                t_currBuffLenMax -= SsMgmtConst.SIZE_MGMT_CONFIG_ENGINE_ONE_DEVICE_LUN_ASS_CLIENT;
                             }
                         }
 
@@ -915,8 +915,8 @@ namespace SsMgmtAgentNamespace
                             t_binWriter.Write(tgtClientCnt);
                             t_binWriter.Write(0);
                             t_binWriter.Write(0);
-                            t_currBuffOffset += SIZE_MGMT_RPT_ENGS;
-                            t_currBuffLenMax -= SIZE_MGMT_RPT_ENGS;
+                            t_currBuffOffset += SsMgmtConst.SIZE_MGMT_CONFIG_ENGINE_ONE_DEVICE_CLIENT;
+                            t_currBuffLenMax -= SsMgmtConst.SIZE_MGMT_CONFIG_ENGINE_ONE_DEVICE_CLIENT;
 
                             for (int ic = 0; ic < initClientCnt; ic++)
                             {
@@ -928,8 +928,8 @@ namespace SsMgmtAgentNamespace
                                 t_binWriter.Write((uint)0);
                                 t_binWriter.Write(byInitWwn, 0, 8);
                                 t_binWriter.Write(byInitWwn, 0, 8);
-                                t_currBuffOffset += SIZE_MGMT_RPT_ENGS;
-                                t_currBuffLenMax -= SIZE_MGMT_RPT_ENGS;
+                                t_currBuffOffset += SsMgmtConst.SIZE_MGMT_CONFIG_ENGINE_ONE_DEVICE_CLIENT_ASS_WWPN;
+                                t_currBuffLenMax -= SsMgmtConst.SIZE_MGMT_CONFIG_ENGINE_ONE_DEVICE_CLIENT_ASS_WWPN;
                             }
 
                             for (int tc = 0; tc < tgtClientCnt; tc++)
@@ -942,8 +942,8 @@ namespace SsMgmtAgentNamespace
                                 t_binWriter.Write((uint)0);
                                 t_binWriter.Write(byTgtWwn, 0, 8);
                                 t_binWriter.Write(byTgtWwn, 0, 8);
-                                t_currBuffOffset += SIZE_MGMT_RPT_ENGS;
-                                t_currBuffLenMax -= SIZE_MGMT_RPT_ENGS;
+                                t_currBuffOffset += SsMgmtConst.SIZE_MGMT_CONFIG_ENGINE_ONE_DEVICE_CLIENT_ASS_WWPN;
+                                t_currBuffLenMax -= SsMgmtConst.SIZE_MGMT_CONFIG_ENGINE_ONE_DEVICE_CLIENT_ASS_WWPN;
                             }
                         }
                     }
@@ -974,8 +974,8 @@ namespace SsMgmtAgentNamespace
                     t_binWriter.Write((uint)0);
                     t_binWriter.Write(t_deviceCpuOption.m_byOptName, 0, 32);
                     t_binWriter.Write(t_deviceCpuOption.m_byCpuDescr, 0, 128);
-                    t_currBuffOffset += 224;
-                    t_currBuffLenMax -= 224;
+                    t_currBuffOffset += SsMgmtConst.SIZE_MGMT_CONFIG_ENGINE_DEVICE_CPUOPT;
+                    t_currBuffLenMax -= SsMgmtConst.SIZE_MGMT_CONFIG_ENGINE_DEVICE_CPUOPT;
                 }
 
                 // get chip cpu options
@@ -1003,8 +1003,8 @@ namespace SsMgmtAgentNamespace
                     t_binWriter.Write((uint)0);
                     t_binWriter.Write(t_chipCpuOption.m_byOptName, 0, 32);
                     t_binWriter.Write(t_chipCpuOption.m_byCpuDescr, 0, 128);
-                    t_currBuffOffset += 224;
-                    t_currBuffLenMax -= 224;
+                    t_currBuffOffset += SsMgmtConst.SIZE_MGMT_CONFIG_ENGINE_DEVICE_CPUOPT;
+                    t_currBuffLenMax -= SsMgmtConst.SIZE_MGMT_CONFIG_ENGINE_DEVICE_CPUOPT;
                 }
                 xmitLen = (int)t_currBuffOffset - currBuffOffset;
                 return xmitLen;

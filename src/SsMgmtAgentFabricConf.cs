@@ -83,8 +83,8 @@ namespace SsMgmtAgentNamespace
                 myBWwriteToStream.Write((UInt32)0);
                 myBWwriteToStream.Write((UInt32)0);
 
-                BufferOffset += 16;
-                BufferLen -= 16;
+                BufferOffset += SsMgmtConst.SIZE_MGMT_CONFIG_ENGINE_FABRIC_PROP_HEADER;
+                BufferLen -= SsMgmtConst.SIZE_MGMT_CONFIG_ENGINE_FABRIC_PROP_HEADER;
 
                 for (Int32 swIdx = 0; swIdx < switchCnt; swIdx++)
                 {
@@ -248,8 +248,8 @@ namespace SsMgmtAgentNamespace
                     myBWwriteToStream.Write(switchCpuType, 0, 32);
                     myBWwriteToStream.Write(lineCardCpuType, 0, 32);
                     myBWwriteToStream.Write(switchName, 0, 32);
-                    BufferOffset += 168;
-                    BufferLen -= 168;
+                    BufferOffset += SsMgmtConst.SIZE_MGMT_CONFIG_ENGINE_ONE_SWITCH;
+                    BufferLen -= SsMgmtConst.SIZE_MGMT_CONFIG_ENGINE_ONE_SWITCH;
 
                     if (lineCardCnt > 0)
                     {
@@ -260,8 +260,8 @@ namespace SsMgmtAgentNamespace
                             myBWwriteToStream = new BinaryWriter(myStreamW);
                             myBWwriteToStream.Write((UInt32)lcIdx);
                             myBWwriteToStream.Write((UInt32)lineCardPortCnt);  // ports on that LC
-                            BufferOffset += 8;
-                            BufferLen -= 8;
+                            BufferOffset += SsMgmtConst.SIZE_MGMT_CONFIG_ENGINE_ONE_SWITCH_LINECARD;
+                            BufferLen -= SsMgmtConst.SIZE_MGMT_CONFIG_ENGINE_ONE_SWITCH_LINECARD;
 
                             // WRITE OUT ALL THE PORTS FOR THIS LINECARD
                             for (Int32 lcPortIdx = 0; lcPortIdx < lineCardPortCnt; lcPortIdx++)
@@ -384,8 +384,8 @@ namespace SsMgmtAgentNamespace
                                 myBWwriteToStream.Write((UInt32)0x00000000); // reserved
                                 myBWwriteToStream.Write(lineCardPortWwnByte, 0, 8);
                                 myBWwriteToStream.Write(lineCardPortConWwnByte, 0, 8);
-                                BufferOffset += 64;
-                                BufferLen -= 64;
+                                BufferOffset += SsMgmtConst.SIZE_MGMT_CONFIG_ENGINE_ONE_SWITCH_LINECARD_PORT;
+                                BufferLen -= SsMgmtConst.SIZE_MGMT_CONFIG_ENGINE_ONE_SWITCH_LINECARD_PORT;
 
                                 // CHECK FOR ERRORS
                                 lclMsgOverall = "";
@@ -442,8 +442,8 @@ namespace SsMgmtAgentNamespace
                             myBWwriteToStream.Write((UInt32)0x00000000);   // RESERVED
                             myBWwriteToStream.Write((UInt32)0x00000000);   // RESERVED
                             myBWwriteToStream.Write(localZoneSetName, 0, 32);
-                            BufferOffset += 48;
-                            BufferLen -= 48;
+                            BufferOffset += SsMgmtConst.SIZE_MGMT_CONFIG_ENGINE_ONE_SWITCH_ZONE_SET;
+                            BufferLen -= SsMgmtConst.SIZE_MGMT_CONFIG_ENGINE_ONE_SWITCH_ZONE_SET;
 
                             if (LocalZoneCnt > 0)
                             {
@@ -486,8 +486,8 @@ namespace SsMgmtAgentNamespace
                                     myBWwriteToStream.Write((UInt32)0x00000000); // RESERVED
                                     myBWwriteToStream.Write((UInt32)0x00000000); // RESERVED
                                     myBWwriteToStream.Write(localZoneName, 0, 64);
-                                    BufferOffset += 80;
-                                    BufferLen -= 80;
+                                    BufferOffset += SsMgmtConst.SIZE_MGMT_CONFIG_ENGINE_ONE_SWITCH_ZONE;
+                                    BufferLen -= SsMgmtConst.SIZE_MGMT_CONFIG_ENGINE_ONE_SWITCH_ZONE;
 
                                     if (LocalMemberCnt > 0)
                                     {
@@ -544,8 +544,8 @@ namespace SsMgmtAgentNamespace
                                             myBWwriteToStream.Write((UInt32)LocalMemberPortId);
                                             myBWwriteToStream.Write((UInt32)0x00000000);  // RESERVED
                                             myBWwriteToStream.Write(localMemberWwnByte, 0, 8);
-                                            BufferOffset += (Int32)SIZE_MGMT_RPT_ENGS;
-                                            BufferLen -= (Int32)SIZE_MGMT_RPT_ENGS;
+                                            BufferOffset += SsMgmtConst.SIZE_MGMT_CONFIG_ENGINE_ONE_SWITCH_ZONE_MEM;
+                                            BufferLen -= SsMgmtConst.SIZE_MGMT_CONFIG_ENGINE_ONE_SWITCH_ZONE_MEM;
 
                                         } // END FOR EACH MEMBER IN A ZONE
                                     } // END IF MEMBERS

@@ -18,7 +18,7 @@ namespace SsMgmtAgentNamespace
 
             try
             {
-                if (buffLen != 104)
+                if (buffLen != SIZE_MGMT_HEADER + SIZE_MGMT_CONFIG_ENGINE_HEADER)
                 {
                     string errorReasonStr = exFrom + "wrong request size(" + buffLen + ")";
 
@@ -44,7 +44,7 @@ namespace SsMgmtAgentNamespace
                     SS_ENGINE_ENTRY engItem = (SS_ENGINE_ENTRY)m_engineList[i];
                     if (engItem.m_szEngineName.ToUpper() == rawEngName.ToUpper())
                     {
-                        if (engItem.m_engineState == 1u)
+                        if (engItem.m_engineState == ENGINE_STATE_ONLINE)
                         {
                             string errorReasonStr = exFrom + "Engine " + rawEngName + " is ON_LINE";
 
@@ -52,7 +52,7 @@ namespace SsMgmtAgentNamespace
                             smsg.m_setExplainCode(errorReasonStr);
                             throw new System.Exception();
                         }
-                        else if (engItem.m_engineState == 3u)
+                        else if (engItem.m_engineState == ENGINE_STATE_CONFIG)
                         {
                             string errorReasonStr = exFrom + "Engine " + rawEngName + " is being configured by other console";
 
@@ -73,10 +73,10 @@ namespace SsMgmtAgentNamespace
                         }
 
                         // set this engine as configurating mode
-                        engItem.m_engineState = 3u;
+                        engItem.m_engineState = ENGINE_STATE_CONFIG;
                         thisEng = engItem;
 
-                        MemoryStream byDataMemStream = new MemoryStream(byData, 64, 40);
+                        MemoryStream byDataMemStream = new MemoryStream(byData, SIZE_MGMT_HEADER, SIZE_MGMT_CONFIG_ENGINE_HEADER);
                         BinaryReader byDataBiReader = new BinaryReader(byDataMemStream);
 
                         byDataBiReader.ReadInt32();
@@ -112,12 +112,12 @@ namespace SsMgmtAgentNamespace
                         leftLen = leftLen - fPDL;
                         int dPDL = ssGetDeviceConfData(byteSendBuff, usedLen, leftLen, topPath, ref smsg);
 
-                        int payloadLen = 40 + gPDL + hPDL + fPDL + dPDL;
+                        int payloadLen = SIZE_MGMT_CONFIG_ENGINE_HEADER + gPDL + hPDL + fPDL + dPDL;
                         mgmtPkt.uiPayloadLen = (uint)payloadLen;
 
                         ssLoggingMessages("GPDL[" + gPDL + "] HPDL[" + hPDL + "] FPDL[" + fPDL + "] DPDL[" + dPDL + "] ", 0);
 
-                        MemoryStream byDataHeadStream = new MemoryStream(byData, 64, 40, true);
+                        MemoryStream byDataHeadStream = new MemoryStream(byData, SIZE_MGMT_HEADER, SIZE_MGMT_CONFIG_ENGINE_HEADER, true);
                         BinaryWriter byDataHeaderBiWriter = new BinaryWriter(byDataHeadStream);
 
                         byDataHeaderBiWriter.Write((uint)gPDL);
@@ -125,10 +125,10 @@ namespace SsMgmtAgentNamespace
                         byDataHeaderBiWriter.Write((uint)fPDL);
                         byDataHeaderBiWriter.Write((uint)dPDL);
 
-                        Array.Copy((Array)byData, byteSendBuff, 104);
+                        Array.Copy(byData, byteSendBuff, SIZE_MGMT_HEADER + SIZE_MGMT_CONFIG_ENGINE_HEADER);
                         mgmtPkt.ssGetBytes(byteSendBuff);
 
-                        int sendCount = payloadLen + 64;
+                        int sendCount = payloadLen + SIZE_MGMT_HEADER;
                         // len : header + payload
                         thisConsole.m_currentSocket.Send(byteSendBuff, sendCount, SocketFlags.None);
 
@@ -157,7 +157,7 @@ namespace SsMgmtAgentNamespace
                 if (thisEng != null)
                 {
                     // reset engine state into AVAIABLE
-                    thisEng.m_engineState = 0u;
+                    thisEng.m_engineState = ENGINE_STATE_NONE;
                 }
 
                 string excpStr = exFrom + ex.Message;
@@ -173,7 +173,7 @@ namespace SsMgmtAgentNamespace
 
             try
             {
-                if (buffLen != 64)
+                if (buffLen != SIZE_MGMT_HEADER)
                 {
                     ssLoggingMessages("[DONE_CONF_DATA] wrong request size(" + buffLen + ")", 0);
                     return;
@@ -194,7 +194,7 @@ namespace SsMgmtAgentNamespace
                     SS_ENGINE_ENTRY engItem = (SS_ENGINE_ENTRY)m_engineList[i];
                     if (engItem.m_szEngineName.ToUpper() == rawEngName.ToUpper())
                     {
-                        engItem.m_engineState = 0u;
+                        engItem.m_engineState = ENGINE_STATE_NONE;
                         ssLoggingMessages("Done config Engine(" + rawEngName + ")", 0);
                         break;
                     }

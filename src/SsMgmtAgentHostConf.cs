@@ -579,8 +579,8 @@ namespace SsMgmtAgentNamespace
 
                     brEngineXmitBuffer.Write(byHostName, 0, 32);
 
-                    engineBuffOffset += 128;
-                    engineBuffLen -= 128;
+                    engineBuffOffset += SIZE_MGMT_CONFIG_ENGINE_ONE_HOST;
+                    engineBuffLen -= SIZE_MGMT_CONFIG_ENGINE_ONE_HOST;
 
                     for (int j = 0; j < adapterCount; j ++)
                     { // Adapter fo loop
@@ -755,8 +755,8 @@ namespace SsMgmtAgentNamespace
                             // b. WorldWide Node Name
                             brEngineXmitBuffer.Write(byWWNN, 0, 8);
 
-                            engineBuffOffset += 64;
-                            engineBuffLen -= 64;
+                            engineBuffOffset += SIZE_MGMT_CONFIG_ENGINE_ONE_HOST_ADAPTER_PORT;
+                            engineBuffLen -= SIZE_MGMT_CONFIG_ENGINE_ONE_HOST_ADAPTER_PORT;
 
                         } // end of [for (int k = 0; k < adapterPortCount; k ++)]
                     } // end of [for (int j = 0; j < adapterCount; j ++)]
@@ -898,8 +898,8 @@ namespace SsMgmtAgentNamespace
                         brEngineXmitBuffer.Write((UInt32)0);
 
                         brEngineXmitBuffer.Write(byLunWwn, 0, 8);
-                        engineBuffOffset += 56;
-                        engineBuffLen -= 56;
+                        engineBuffOffset += SIZE_MGMT_CONFIG_ENGINE_ONE_HOST_IOGEN;
+                        engineBuffLen -= SIZE_MGMT_CONFIG_ENGINE_ONE_HOST_IOGEN;
 
                     } // end of [for (int j = 0; j < iogenCount; j ++)]
 

@@ -64,14 +64,14 @@ namespace SsMgmtAgentNamespace
 
             string szEngineName = ssByteArrayToString(mgmtPkt.szEngineName, 16);
             int nRecvByteCnt = (buffLen < SIZE_SOCK_BUFF) ? buffLen : SIZE_SOCK_BUFF;
-            int payloadLen = nRecvByteCnt - 64;
+            int payloadLen = nRecvByteCnt - SIZE_MGMT_HEADER;
 
             // get configuration file data
             SsMgmtConfigEngineHeader thisEngineConf
                = new SsMgmtConfigEngineHeader(null, szEngineName);
 
             thisEngineConf.m_getData
-               (byData, 64, payloadLen);
+               (byData, SIZE_MGMT_HEADER, payloadLen);
 
             // Check engine name first
             string rawEngineName = ssConvertFormattedEngineByteArrayToRawString
@@ -127,13 +127,13 @@ namespace SsMgmtAgentNamespace
             uint uiSaveConfRespSize = SIZE_MGMT_RESP_SAVE_CONF; // (4*2) + 128
             outMgmtPkt.uiPayloadLen = uiSaveConfRespSize;
 
-            int sendSize = (int)uiSaveConfRespSize + 64;
+            int sendSize = (int)uiSaveConfRespSize + SIZE_MGMT_HEADER;
             byte[] byData2Send = new byte[sendSize];
 
             outMgmtPkt.ssGetBytes(byData2Send);
 
             MemoryStream memStr = new MemoryStream(byData2Send,
-                64, SIZE_MGMT_RESP_SAVE_CONF);
+                SIZE_MGMT_HEADER, SIZE_MGMT_RESP_SAVE_CONF);
 
             BinaryWriter binWriter = new BinaryWriter(memStr);
 

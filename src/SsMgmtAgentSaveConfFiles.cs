@@ -54,19 +54,19 @@ namespace SsMgmtAgentNamespace
 				main_sw.WriteLine();
 				main_sw.WriteLine("SimSANs.mgmtComm.mgmtAgentPort=" + textBoxPort.Text);
 				main_sw.WriteLine();
-				main_sw.WriteLine("SimSANs.maxNumAdapters=" + 16);
-				main_sw.WriteLine("SimSANs.maxNumPortsPerAdapter=" + 4);
+				main_sw.WriteLine("SimSANs.maxNumAdapters=" + SS_MAX_HOST_ADAPT_CNT);
+				main_sw.WriteLine("SimSANs.maxNumPortsPerAdapter=" + SS_MAX_HOST_ADAPT_PORT_CNT);
 
 				main_sw.WriteLine("SimSANs.maxNumHosts=" + SS_MAX_HOST_CNT);
 
-				main_sw.WriteLine("SimSANs.maxNumChipModules=" + 32);
-				main_sw.WriteLine("SimSANs.maxNumPortsPerChip=" + 8);
-				main_sw.WriteLine("SimSANs.maxNumDevices=" + 64);
-				main_sw.WriteLine("SimSANs.maxNumModules=" + 8);
-				main_sw.WriteLine("SimSANs.maxNumPortsPerModule=" + 32);
+				main_sw.WriteLine("SimSANs.maxNumChipModules=" + SS_MAX_DEVICE_CHIP_CNT);
+				main_sw.WriteLine("SimSANs.maxNumPortsPerChip=" + SS_MAX_DEVICE_CHIP_PORT_CNT);
+				main_sw.WriteLine("SimSANs.maxNumDevices=" + SS_MAX_DEVICE_CNT);
+				main_sw.WriteLine("SimSANs.maxNumModules=" + SS_MAX_SWITCH_LC_CNT);
+				main_sw.WriteLine("SimSANs.maxNumPortsPerModule=" + SS_MAX_SWITCH_LC_PORT_CNT);
 
-				main_sw.WriteLine("SimSANs.maxNumSwitches=" + 128);
-				main_sw.WriteLine("SimSANs.maxNumInterSwLinks=" + 8);
+				main_sw.WriteLine("SimSANs.maxNumSwitches=" + SS_MAX_SWITCH_CNT);
+				main_sw.WriteLine("SimSANs.maxNumInterSwLinks=" + SS_MAX_ISL_CNT);
 				main_sw.Close();
 
 				// 3. SimSANs_v3.ned

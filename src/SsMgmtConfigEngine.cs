@@ -114,7 +114,7 @@ namespace SsMgmtAgentNamespace
             this.m_reserved = (UInt32)sr.ReadInt32();
             this.m_reserved_1 = (UInt32)sr.ReadInt32();
 
-            tot_opcode_data_size = (UInt32)24;
+            tot_opcode_data_size = SsMgmtConst.SIZE_MGMT_CONFIG_ENGINE_ONE_MATRIX_LINK;
             return tot_opcode_data_size;
         }
     }
@@ -149,7 +149,7 @@ namespace SsMgmtAgentNamespace
             BinaryReader sr = new BinaryReader(byMem);
             this.m_numMxLinks = (UInt32)sr.ReadInt32();
             this.m_reserved = (UInt32)sr.ReadInt32();
-            tot_opcode_data_size = (UInt32)8;
+            tot_opcode_data_size = SsMgmtConst.SIZE_MGMT_CONFIG_ENGINE_GENERAL_PROP_HEADER;
 
             if (this.m_numMxLinks == 0) return tot_opcode_data_size;
             else
@@ -251,7 +251,7 @@ namespace SsMgmtAgentNamespace
                 }
             }
 
-            tot_opcode_data_size = (UInt32)64;
+            tot_opcode_data_size = SsMgmtConst.SIZE_MGMT_CONFIG_ENGINE_ONE_HOST_ADAPTER_PORT;
             return tot_opcode_data_size;
         }
     }
@@ -286,7 +286,7 @@ namespace SsMgmtAgentNamespace
             BinaryReader sr = new BinaryReader(byMem);
             this.m_index = (UInt32)sr.ReadInt32();
             this.m_portCnt = (UInt32)sr.ReadInt32();
-            tot_opcode_data_size = (UInt32)8;
+            tot_opcode_data_size = SsMgmtConst.SIZE_MGMT_CONFIG_ENGINE_ONE_HOST_ADAPTER;
 
             if (this.m_portCnt == 0) return tot_opcode_data_size;
             else
@@ -384,7 +384,7 @@ namespace SsMgmtAgentNamespace
                 }
             }
 
-            tot_opcode_data_size = (UInt32)56;
+            tot_opcode_data_size = SsMgmtConst.SIZE_MGMT_CONFIG_ENGINE_ONE_HOST_IOGEN;
             return tot_opcode_data_size;
         }
     }
@@ -457,7 +457,7 @@ namespace SsMgmtAgentNamespace
             nameInfo = new String(dataChar);
             this.m_szCpuDescr = nameInfo;
 
-            tot_opcode_data_size = (UInt32)208;
+            tot_opcode_data_size = SsMgmtConst.SIZE_MGMT_CONFIG_ENGINE_ONE_HOST_CPUOPT;
             return tot_opcode_data_size;
         }
     }
@@ -542,7 +542,7 @@ namespace SsMgmtAgentNamespace
             nameInfo = new String(dataChar);
             this.m_szAliasName = nameInfo;
 
-            tot_opcode_data_size = 128;
+            tot_opcode_data_size = SsMgmtConst.SIZE_MGMT_CONFIG_ENGINE_ONE_HOST;
 
             if (this.m_adaptCnt > 0)
             {
@@ -653,7 +653,7 @@ namespace SsMgmtAgentNamespace
             BinaryReader sr = new BinaryReader(byMem);
             this.m_numHosts = (UInt32)sr.ReadInt32();
             this.m_reserved = (UInt32)sr.ReadInt32();
-            tot_opcode_data_size = (UInt32)8;
+            tot_opcode_data_size = SsMgmtConst.SIZE_MGMT_CONFIG_ENGINE_HOST_PROP_HEADER;
 
             if (this.m_numHosts <= 0) return tot_opcode_data_size;
             else
@@ -756,7 +756,7 @@ namespace SsMgmtAgentNamespace
                 }
             }
 
-            tot_opcode_data_size = (UInt32)64;
+            tot_opcode_data_size = SsMgmtConst.SIZE_MGMT_CONFIG_ENGINE_ONE_DEVICE_CHIP_PORT;
             return tot_opcode_data_size;
         }
     }
@@ -791,7 +791,7 @@ namespace SsMgmtAgentNamespace
             BinaryReader sr = new BinaryReader(byMem);
             this.m_index = (UInt32)sr.ReadInt32();
             this.m_portCnt = (UInt32)sr.ReadInt32();
-            tot_opcode_data_size = (UInt32)8;
+            tot_opcode_data_size = SsMgmtConst.SIZE_MGMT_CONFIG_ENGINE_ONE_DEVICE_CHIP;
 
             if (this.m_portCnt == 0) return tot_opcode_data_size;
             else
@@ -857,7 +857,7 @@ namespace SsMgmtAgentNamespace
             this.m_reserved = (UInt32)sr.ReadInt32();
             this.m_reserved_1 = (UInt32)sr.ReadInt32();
 
-            tot_opcode_data_size = (UInt32)16;
+            tot_opcode_data_size = SsMgmtConst.SIZE_MGMT_CONFIG_ENGINE_ONE_DEVICE_LUN_ASS_CLIENT;
             return tot_opcode_data_size;
         }
     }
@@ -946,7 +946,7 @@ namespace SsMgmtAgentNamespace
                 }
             }
 
-            tot_opcode_data_size = 104;
+            tot_opcode_data_size = SsMgmtConst.SIZE_MGMT_CONFIG_ENGINE_ONE_DEVICE_LUN;
 
             if (this.m_assClientCnt > 0)
             {
@@ -1025,7 +1025,7 @@ namespace SsMgmtAgentNamespace
                 }
             }
 
-            tot_opcode_data_size = (UInt32)24;
+            tot_opcode_data_size = SsMgmtConst.SIZE_MGMT_CONFIG_ENGINE_ONE_DEVICE_CLIENT_ASS_WWPN;
             return tot_opcode_data_size;
         }
     }

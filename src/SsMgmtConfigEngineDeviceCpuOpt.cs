@@ -85,7 +85,7 @@ namespace SsMgmtAgentNamespace
             string szCpuDescr = new string(cThCpuDescr);
             m_szCpuDescr = szCpuDescr;
 
-            cnt += 224;
+            cnt += SsMgmtConst.SIZE_MGMT_CONFIG_ENGINE_DEVICE_CPUOPT;
             return cnt;
         }
 

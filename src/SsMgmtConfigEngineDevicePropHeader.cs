@@ -35,7 +35,7 @@ namespace SsMgmtAgentNamespace
 
         public uint m_getData(byte[] byBuffer, int buffIndex, int nBytes) {
 
-            uint cnt = 16;
+            uint cnt = SsMgmtConst.SIZE_MGMT_CONFIG_ENGINE_DEVICE_PROP_HEADER;
             MemoryStream msData = new MemoryStream(byBuffer, buffIndex, nBytes);
             BinaryReader brBuffer = new BinaryReader(msData);
 

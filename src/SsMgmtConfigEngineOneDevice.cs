@@ -51,7 +51,7 @@ namespace SsMgmtAgentNamespace
 
         public uint m_getData(byte[] byBuffer, int buffIndex, int nBytes) {
 
-            uint cnt = 144;
+            uint cnt = SsMgmtConst.SIZE_MGMT_CONFIG_ENGINE_ONE_DEVICE;
             MemoryStream msData = new MemoryStream(byBuffer, buffIndex, nBytes);
             BinaryReader brBuffer = new BinaryReader(msData);
 

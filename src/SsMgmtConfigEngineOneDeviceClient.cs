@@ -36,7 +36,7 @@ namespace SsMgmtAgentNamespace
 
         public uint m_getData(byte[] byBuffer, int buffIndex, int nBytes) {
 
-            uint cnt = 24;
+            uint cnt = SsMgmtConst.SIZE_MGMT_CONFIG_ENGINE_ONE_DEVICE_CLIENT;
             MemoryStream msData = new MemoryStream(byBuffer, buffIndex, nBytes);
             BinaryReader brBuffer = new BinaryReader(msData);
 

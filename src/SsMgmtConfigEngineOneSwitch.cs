@@ -57,7 +57,7 @@ namespace SsMgmtAgentNamespace
 
         public uint m_getData(byte[] byBuffer, int buffIndex, int nBytes) {
 
-            uint cnt = 168;
+            uint cnt = SsMgmtConst.SIZE_MGMT_CONFIG_ENGINE_ONE_SWITCH;
             MemoryStream msData = new MemoryStream(byBuffer, buffIndex, nBytes);
             BinaryReader brBuffer = new BinaryReader(msData);
 

@@ -77,7 +77,7 @@ namespace SsMgmtAgentNamespace
                 }
             }
 
-            cnt += 64;
+            cnt += SsMgmtConst.SIZE_MGMT_CONFIG_ENGINE_ONE_SWITCH_LINECARD_PORT;
             return cnt;
         }
 

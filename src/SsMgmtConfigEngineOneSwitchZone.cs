@@ -38,7 +38,7 @@ namespace SsMgmtAgentNamespace
 
         public uint m_getData(byte[] byBuffer, int buffIndex, int nBytes) {
 
-            uint cnt = 80;
+            uint cnt = SsMgmtConst.SIZE_MGMT_CONFIG_ENGINE_ONE_SWITCH_ZONE;
             MemoryStream msData = new MemoryStream(byBuffer, buffIndex, nBytes);
             BinaryReader brBuffer = new BinaryReader(msData);
 

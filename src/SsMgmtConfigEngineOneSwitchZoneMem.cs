@@ -55,7 +55,7 @@ namespace SsMgmtAgentNamespace
                 }
             }
 
-            cnt += 24;
+            cnt += SsMgmtConst.SIZE_MGMT_CONFIG_ENGINE_ONE_SWITCH_ZONE_MEM;
             return cnt;
         }
 
