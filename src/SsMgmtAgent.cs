@@ -389,11 +389,10 @@ namespace SsMgmtAgentNamespace
                           break;
                       }
                   }
-                  int eNameLength = eNameLen;
 
-                  char[] cEngineName = new char[eNameLength];
+                  char[] cEngineName = new char[eNameLen];
                   System.Text.Decoder decoder1 = System.Text.Encoding.UTF8.GetDecoder();
-                  decoder1.GetChars(byEngineName, 0, eNameLength, cEngineName, 0);
+                  decoder1.GetChars(byEngineName, 0, eNameLen, cEngineName, 0);
 
                   String engineName = new String(cEngineName);
 

@@ -230,8 +230,8 @@ namespace SsMgmtAgentNamespace
                     
                     linkTmp.m_index = mxLinkIndex++;
                     linkTmp.m_linkType = linkType;
-                    linkTmp.m_nxMxPort = (uint)System.Convert.ToUInt32(nxMxPortStr);
-                    linkTmp.m_fxMxPort = (uint)System.Convert.ToUInt32(fxMxPortStr);
+                    linkTmp.m_nxMxPort = System.Convert.ToUInt32(nxMxPortStr);
+                    linkTmp.m_fxMxPort = System.Convert.ToUInt32(fxMxPortStr);
                     generalData.m_mxLinkList.Add(linkTmp);
                     generalData.m_numMxLinks = ((uint)generalData.m_mxLinkList.Count);
                 }
@@ -321,7 +321,7 @@ namespace SsMgmtAgentNamespace
                 currentOffset = currentOffset + SsMgmtConst.SIZE_MGMT_CONFIG_ENGINE_GENERAL_PROP_HEADER;
                 currentBuffLenMax = currentBuffLenMax - SsMgmtConst.SIZE_MGMT_CONFIG_ENGINE_GENERAL_PROP_HEADER;
                 // Send the parts information too
-                for (int k = 0 ; k < (int)generalData.m_mxLinkList.Count ; k++)
+                for (int k = 0 ; k < generalData.m_mxLinkList.Count ; k++)
                 {
                     SsMgmtConfigEngineOneMatrixLink linkTmp = (SsMgmtConfigEngineOneMatrixLink)generalData.m_mxLinkList[k];
 

@@ -123,8 +123,7 @@ namespace SsMgmtAgentNamespace
             char[] c = new char[SsMgmtConst.SIZE_BYTE_16];
             Decoder d = Encoding.UTF8.GetDecoder();
             d.GetChars( m_byEngineName, 0, SsMgmtConst.SIZE_BYTE_16, c, 0);
-            String szEngName  = new String(c);
-            m_szEngineName = szEngName;
+            m_szEngineName = new String(c);
 
             uint putBuff = SsMgmtConst.SIZE_MGMT_CONFIG_ENGINE_HEADER;
 
@@ -300,8 +299,7 @@ namespace SsMgmtAgentNamespace
                 char[] c = new char[SsMgmtConst.SIZE_BYTE_16];
                 Decoder d = Encoding.UTF8.GetDecoder();
                 d.GetChars( m_byEngineName, 0, SsMgmtConst.SIZE_BYTE_16, c, 0);
-                String szEngName  = new String(c);
-                m_szEngineName = szEngName;
+                m_szEngineName = new String(c);
             }
 			
 			public int m_setXmitBuff( byte[] byXmitBuffer, int buffOffset, int maxLen )

@@ -70,7 +70,7 @@ namespace SsMgmtAgentNamespace
                 mReader = File.OpenText(cFile);
                 while ((rStr = mReader.ReadLine()) != null)
                 {
-                    String rStr2 = ((String)rStr.Clone()).Trim();
+                    String rStr2 = rStr.Trim();
 
                     if (rStr2.Contains("NAME="))
                     {
@@ -212,7 +212,7 @@ namespace SsMgmtAgentNamespace
                 mReader = File.OpenText(cFile);
                 while ((rStr = mReader.ReadLine()) != null)
                 {
-                    String rStr2 = ((String)rStr.Clone()).Trim();
+                    String rStr2 = rStr.Trim();
 
                     if (rStr2.Contains("NAME="))
                     {
@@ -844,10 +844,8 @@ namespace SsMgmtAgentNamespace
                                             tgtClientCnt = 0;
 
                             ArrayList initClientWwnList = new ArrayList();
-                            ArrayList initClientList = new ArrayList();
 
                             ArrayList tgtClientWwnList = new ArrayList();
-                            ArrayList tgtClientList = new ArrayList();
 
                             cReader = File.OpenText(cFile);
                             while ((rStr = cReader.ReadLine()) != null)
@@ -881,7 +879,6 @@ namespace SsMgmtAgentNamespace
                                                     ssCovertSzWwnToByWwn(dcStep4, byC, 8);
                                                     initClientWwnList.Add(byC);
                                                     initClientCnt += 1;
-                                                    initClientList.Add(dcStep4);
                                                 }
                                                 break;
                                             case 5:
@@ -895,7 +892,6 @@ namespace SsMgmtAgentNamespace
                                                     ssCovertSzWwnToByWwn(dcStep4, byC, 8);
                                                     tgtClientWwnList.Add(byC);
                                                     tgtClientCnt += 1;
-                                                    tgtClientList.Add(dcStep4);
                                                 }
                                                 break;
                                             default:
@@ -923,7 +919,6 @@ namespace SsMgmtAgentNamespace
                                 t_ms = new MemoryStream(byXmitBuffer, t_currBuffOffset, t_currBuffLenMax);
                                 t_binWriter = new BinaryWriter(t_ms);
                                 byte[] byInitWwn = (byte[])initClientWwnList[ic];
-                                string szInitWwn = (string)initClientList[ic];
                                 t_binWriter.Write((uint)ic);
                                 t_binWriter.Write((uint)0);
                                 t_binWriter.Write(byInitWwn, 0, 8);
@@ -937,7 +932,6 @@ namespace SsMgmtAgentNamespace
                                 t_ms = new MemoryStream(byXmitBuffer, t_currBuffOffset, t_currBuffLenMax);
                                 t_binWriter = new BinaryWriter(t_ms);
                                 byte[] byTgtWwn = (byte[])tgtClientWwnList[tc];
-                                string szTgtWwn = (string)tgtClientList[tc];
                                 t_binWriter.Write((uint)tc);
                                 t_binWriter.Write((uint)0);
                                 t_binWriter.Write(byTgtWwn, 0, 8);
@@ -957,18 +951,18 @@ namespace SsMgmtAgentNamespace
                     t_ms = new MemoryStream(byXmitBuffer, t_currBuffOffset, t_currBuffLenMax);
                     t_binWriter = new BinaryWriter(t_ms);
                     t_binWriter.Write((uint)(i));
-                    t_binWriter.Write((uint)t_deviceCpuOption.m_cpuClock);
-                    t_binWriter.Write((uint)t_deviceCpuOption.m_cpuNumCores);
-                    t_binWriter.Write((uint)t_deviceCpuOption.m_cpuCycleInstr);
-                    t_binWriter.Write((uint)t_deviceCpuOption.m_cache);
-                    t_binWriter.Write((uint)t_deviceCpuOption.m_fsb);
-                    t_binWriter.Write((uint)t_deviceCpuOption.m_drvTgtAccReq);
-                    t_binWriter.Write((uint)t_deviceCpuOption.m_drvTgtHdlReq);
-                    t_binWriter.Write((uint)t_deviceCpuOption.m_drvTgtHdlDoReq);
-                    t_binWriter.Write((uint)t_deviceCpuOption.m_scsiTgtHdlOne);
-                    t_binWriter.Write((uint)t_deviceCpuOption.m_scsiTgtRspOne);
-                    t_binWriter.Write((uint)t_deviceCpuOption.m_drvTgtRspReq);
-                    t_binWriter.Write((uint)t_deviceCpuOption.m_drvTgtAccRsp);
+                    t_binWriter.Write(t_deviceCpuOption.m_cpuClock);
+                    t_binWriter.Write(t_deviceCpuOption.m_cpuNumCores);
+                    t_binWriter.Write(t_deviceCpuOption.m_cpuCycleInstr);
+                    t_binWriter.Write(t_deviceCpuOption.m_cache);
+                    t_binWriter.Write(t_deviceCpuOption.m_fsb);
+                    t_binWriter.Write(t_deviceCpuOption.m_drvTgtAccReq);
+                    t_binWriter.Write(t_deviceCpuOption.m_drvTgtHdlReq);
+                    t_binWriter.Write(t_deviceCpuOption.m_drvTgtHdlDoReq);
+                    t_binWriter.Write(t_deviceCpuOption.m_scsiTgtHdlOne);
+                    t_binWriter.Write(t_deviceCpuOption.m_scsiTgtRspOne);
+                    t_binWriter.Write(t_deviceCpuOption.m_drvTgtRspReq);
+                    t_binWriter.Write(t_deviceCpuOption.m_drvTgtAccRsp);
                     t_binWriter.Write((uint)0);
                     t_binWriter.Write((uint)0);
                     t_binWriter.Write((uint)0);
@@ -986,18 +980,18 @@ namespace SsMgmtAgentNamespace
                     t_ms = new MemoryStream(byXmitBuffer, t_currBuffOffset, t_currBuffLenMax);
                     t_binWriter = new BinaryWriter(t_ms);
                     t_binWriter.Write((uint)(i));
-                    t_binWriter.Write((uint)t_chipCpuOption.m_cpuClock);
-                    t_binWriter.Write((uint)t_chipCpuOption.m_cpuNumCores);
-                    t_binWriter.Write((uint)t_chipCpuOption.m_cpuCycleInstr);
-                    t_binWriter.Write((uint)t_chipCpuOption.m_cache);
-                    t_binWriter.Write((uint)t_chipCpuOption.m_fsb);
-                    t_binWriter.Write((uint)t_chipCpuOption.m_drvTgtAccReq);
-                    t_binWriter.Write((uint)t_chipCpuOption.m_drvTgtHdlReq);
-                    t_binWriter.Write((uint)t_chipCpuOption.m_drvTgtHdlDoReq);
-                    t_binWriter.Write((uint)t_chipCpuOption.m_scsiTgtHdlOne);
-                    t_binWriter.Write((uint)t_chipCpuOption.m_scsiTgtRspOne);
-                    t_binWriter.Write((uint)t_chipCpuOption.m_drvTgtRspReq);
-                    t_binWriter.Write((uint)t_chipCpuOption.m_drvTgtAccRsp);
+                    t_binWriter.Write(t_chipCpuOption.m_cpuClock);
+                    t_binWriter.Write(t_chipCpuOption.m_cpuNumCores);
+                    t_binWriter.Write(t_chipCpuOption.m_cpuCycleInstr);
+                    t_binWriter.Write(t_chipCpuOption.m_cache);
+                    t_binWriter.Write(t_chipCpuOption.m_fsb);
+                    t_binWriter.Write(t_chipCpuOption.m_drvTgtAccReq);
+                    t_binWriter.Write(t_chipCpuOption.m_drvTgtHdlReq);
+                    t_binWriter.Write(t_chipCpuOption.m_drvTgtHdlDoReq);
+                    t_binWriter.Write(t_chipCpuOption.m_scsiTgtHdlOne);
+                    t_binWriter.Write(t_chipCpuOption.m_scsiTgtRspOne);
+                    t_binWriter.Write(t_chipCpuOption.m_drvTgtRspReq);
+                    t_binWriter.Write(t_chipCpuOption.m_drvTgtAccRsp);
                     t_binWriter.Write((uint)0);
                     t_binWriter.Write((uint)0);
                     t_binWriter.Write((uint)0);

@@ -132,28 +132,23 @@ namespace SsMgmtAgentNamespace
                         if (!lineInConfFile.Contains("!") && !lineInConfFile.Contains("#") && !lineInConfFile.Contains(";"))
                         {
                             String lineToParse = lineInConfFile.Trim();
-                            String tempName = null;
                             if (ssParseIntegerItem(lineToParse, switIndexText, ref switchIndex) == true)
                             {
                             }
                             else if (ssParseStringItem(lineToParse, switNameText, switchName, 32) == true)
                             {
-                                tempName = ssByteArrayToString(switchName, 32);
                             }
                             else if (ssParseStringItem(lineToParse, switDatactrText, switchDatactr, 32) == true)
                             {
-                                tempName = ssByteArrayToString(switchDatactr, 32);
                             }
                             else if (ssParseStringItem(lineToParse, switCpuName, switchCpuType, 32) == true)
                             {
-                                tempName = ssByteArrayToString(switchCpuType, 32);
                             }
                             else if (ssParseIntegerItem(lineToParse, switCpuCntName, ref switchCpuCnt) == true)
                             {
                             }
                             else if (ssParseStringItem(lineToParse, lcCpuText, lineCardCpuType, 32) == true)
                             {
-                                tempName = ssByteArrayToString(lineCardCpuType, 32);
                             }
                             else if (ssParseIntegerItem(lineToParse, lcCpuCntText, ref lineCardCpuCnt) == true)
                             {
@@ -228,18 +223,18 @@ namespace SsMgmtAgentNamespace
                     // WRITE OUT THE SWITCH
                     myStreamW = new MemoryStream(byXmitBuffer, BufferOffset, BufferLen);
                     myBWwriteToStream = new BinaryWriter(myStreamW);
-                    myBWwriteToStream.Write((UInt32)switchIndex);
-                    myBWwriteToStream.Write((UInt32)lineCardCnt);
-                    myBWwriteToStream.Write((UInt32)lineCardPortCnt);
-                    myBWwriteToStream.Write((UInt32)switchCpuIndex);
-                    myBWwriteToStream.Write((UInt32)lineCardCpuIndex);
-                    myBWwriteToStream.Write((UInt32)switchCpuCnt);
-                    myBWwriteToStream.Write((UInt32)lineCardCpuCnt);
-                    myBWwriteToStream.Write((UInt32)LclZoneSetCnt);
-                    myBWwriteToStream.Write((UInt32)LclActvZoneSetCfgIdx);
-                    myBWwriteToStream.Write((UInt32)switchDomain);
-                    myBWwriteToStream.Write((UInt32)ratov);
-                    myBWwriteToStream.Write((UInt32)edtov);
+                    myBWwriteToStream.Write(switchIndex);
+                    myBWwriteToStream.Write(lineCardCnt);
+                    myBWwriteToStream.Write(lineCardPortCnt);
+                    myBWwriteToStream.Write(switchCpuIndex);
+                    myBWwriteToStream.Write(lineCardCpuIndex);
+                    myBWwriteToStream.Write(switchCpuCnt);
+                    myBWwriteToStream.Write(lineCardCpuCnt);
+                    myBWwriteToStream.Write(LclZoneSetCnt);
+                    myBWwriteToStream.Write(LclActvZoneSetCfgIdx);
+                    myBWwriteToStream.Write(switchDomain);
+                    myBWwriteToStream.Write(ratov);
+                    myBWwriteToStream.Write(edtov);
                     myBWwriteToStream.Write((UInt32)0x00000000);
                     myBWwriteToStream.Write((UInt32)0x00000000);
                     myBWwriteToStream.Write((UInt32)0x00000000);
@@ -259,7 +254,7 @@ namespace SsMgmtAgentNamespace
                             myStreamW = new MemoryStream(byXmitBuffer, BufferOffset, BufferLen);
                             myBWwriteToStream = new BinaryWriter(myStreamW);
                             myBWwriteToStream.Write((UInt32)lcIdx);
-                            myBWwriteToStream.Write((UInt32)lineCardPortCnt);  // ports on that LC
+                            myBWwriteToStream.Write(lineCardPortCnt);  // ports on that LC
                             BufferOffset += SsMgmtConst.SIZE_MGMT_CONFIG_ENGINE_ONE_SWITCH_LINECARD;
                             BufferLen -= SsMgmtConst.SIZE_MGMT_CONFIG_ENGINE_ONE_SWITCH_LINECARD;
 
@@ -287,8 +282,6 @@ namespace SsMgmtAgentNamespace
                                 // INITIALIZE THE LOCAL STRINGS
                                 String lclPortWwn = "";
                                 String lclPortWwnCon = "";
-                                String lclMsgOverall4 = "";
-                                String lclMsgOverall5 = "";
 
                                 // SCAN EACH LINE IN THE SWITCH CONF FILE TO LOAD DATA INTO LOCAL VARIABLES 
                                 swiConfFilePntr = File.OpenText(file_path);
@@ -371,15 +364,15 @@ namespace SsMgmtAgentNamespace
                                 myStreamW = new MemoryStream(byXmitBuffer, BufferOffset, BufferLen);
                                 myBWwriteToStream = new BinaryWriter(myStreamW);
                                 myBWwriteToStream.Write((UInt32)lcPortIdx);
-                                myBWwriteToStream.Write((UInt32)portType);
-                                myBWwriteToStream.Write((UInt32)portState);
-                                myBWwriteToStream.Write((UInt32)operStatus);
-                                myBWwriteToStream.Write((UInt32)transmitterType);
-                                myBWwriteToStream.Write((UInt32)bb_credit_pool_size);
-                                myBWwriteToStream.Write((UInt32)cur_bb_credit);
-                                myBWwriteToStream.Write((UInt32)altBbCredit);
-                                myBWwriteToStream.Write((UInt32)port_class_config);
-                                myBWwriteToStream.Write((UInt32)port_speed);
+                                myBWwriteToStream.Write(portType);
+                                myBWwriteToStream.Write(portState);
+                                myBWwriteToStream.Write(operStatus);
+                                myBWwriteToStream.Write(transmitterType);
+                                myBWwriteToStream.Write(bb_credit_pool_size);
+                                myBWwriteToStream.Write(cur_bb_credit);
+                                myBWwriteToStream.Write(altBbCredit);
+                                myBWwriteToStream.Write(port_class_config);
+                                myBWwriteToStream.Write(port_speed);
                                 myBWwriteToStream.Write((UInt32)0x00000000); // reserved
                                 myBWwriteToStream.Write((UInt32)0x00000000); // reserved
                                 myBWwriteToStream.Write(lineCardPortWwnByte, 0, 8);
@@ -421,7 +414,6 @@ namespace SsMgmtAgentNamespace
                                     String lineToParse = lineInConfFile.Trim();
                                     if (ssParseStringItem(lineToParse, zsNameText, localZoneSetName, 32) == true)
                                     {
-                                        String tempValue = ssByteArrayToString(localZoneSetName, 32);
                                     }
                                     else if (ssParseIntegerItem(lineToParse, zsZoneCntText, ref LocalZoneCnt) == true)
                                     {
@@ -438,7 +430,7 @@ namespace SsMgmtAgentNamespace
                             myStreamW = new MemoryStream(byXmitBuffer, BufferOffset, BufferLen);
                             myBWwriteToStream = new BinaryWriter(myStreamW);
                             myBWwriteToStream.Write((UInt32)zsIdx);
-                            myBWwriteToStream.Write((UInt32)LocalZoneCnt);
+                            myBWwriteToStream.Write(LocalZoneCnt);
                             myBWwriteToStream.Write((UInt32)0x00000000);   // RESERVED
                             myBWwriteToStream.Write((UInt32)0x00000000);   // RESERVED
                             myBWwriteToStream.Write(localZoneSetName, 0, 32);
@@ -466,7 +458,6 @@ namespace SsMgmtAgentNamespace
                                             String lineToParse = lineInConfFile.Trim();
                                             if (ssParseStringItem(lineToParse, zoneNameText, localZoneName, 64) == true)
                                             {
-                                                String tempValue = ssByteArrayToString(localZoneName, 64);
                                             }
                                             else if (ssParseIntegerItem(lineToParse, zoneMemberCntText, ref LocalMemberCnt) == true)
                                             {
@@ -482,7 +473,7 @@ namespace SsMgmtAgentNamespace
                                     myStreamW = new MemoryStream(byXmitBuffer, BufferOffset, BufferLen);
                                     myBWwriteToStream = new BinaryWriter(myStreamW);
                                     myBWwriteToStream.Write((UInt32)zoneIdx);
-                                    myBWwriteToStream.Write((UInt32)LocalMemberCnt);
+                                    myBWwriteToStream.Write(LocalMemberCnt);
                                     myBWwriteToStream.Write((UInt32)0x00000000); // RESERVED
                                     myBWwriteToStream.Write((UInt32)0x00000000); // RESERVED
                                     myBWwriteToStream.Write(localZoneName, 0, 64);
@@ -541,7 +532,7 @@ namespace SsMgmtAgentNamespace
                                             myBWwriteToStream = new BinaryWriter(myStreamW);
                                             myBWwriteToStream.Write((UInt32)memberIdx);
                                             myBWwriteToStream.Write((UInt32)memberType);
-                                            myBWwriteToStream.Write((UInt32)LocalMemberPortId);
+                                            myBWwriteToStream.Write(LocalMemberPortId);
                                             myBWwriteToStream.Write((UInt32)0x00000000);  // RESERVED
                                             myBWwriteToStream.Write(localMemberWwnByte, 0, 8);
                                             BufferOffset += SsMgmtConst.SIZE_MGMT_CONFIG_ENGINE_ONE_SWITCH_ZONE_MEM;

@@ -90,14 +90,9 @@ namespace SsMgmtAgentNamespace
                         // send conf data
                         byte[] byteSendBuff = new byte[SIZE_SOCK_BUFF];
 
-                        int usedBufLen = buffLen;
-                        int leftBufLen = SIZE_SOCK_BUFF - buffLen;
+                        int usedLen = buffLen;
+                        int leftLen = SIZE_SOCK_BUFF - buffLen;
 
-                        int usedLen;
-                        int leftLen;
-    
-                        usedLen = usedBufLen;
-                        leftLen = leftBufLen;
                         int gPDL = ssGetGeneralConfData(byteSendBuff, usedLen, leftLen, topPath, ref smsg);
 
                         usedLen = usedLen + gPDL;
@@ -240,8 +235,7 @@ namespace SsMgmtAgentNamespace
             {
                 char[] szret = new char[newLen];
                 Array.Copy(szNonWhiteSpace, szret, newLen);
-                string retStr = new string(szret);
-                return retStr;
+                return new string(szret);
             }
             else
             {
@@ -255,7 +249,7 @@ namespace SsMgmtAgentNamespace
                 ? 128
                 : szExp.Length);
 
-            Array.Copy(Encoding.ASCII.GetBytes(szExp), byExp, (long)strLen);
+            Array.Copy(Encoding.ASCII.GetBytes(szExp), byExp, strLen);
         }
     }
 }

@@ -30,8 +30,6 @@ namespace SsMgmtAgentNamespace
 
             try
             {
-                int actualLen = 0;
-
                 string engineDirEtc = engineDir + "\\etc";
                 int hostCount = 0;
 
@@ -121,7 +119,7 @@ namespace SsMgmtAgentNamespace
                 sr = File.OpenText(fName);
                 while ((oneLine = sr.ReadLine()) != null)
                 {
-                    string trimmedLine = ((string)oneLine.Clone()).Trim();
+                    string trimmedLine = oneLine.Trim();
 
                     if (trimmedLine.Contains(strCpuName))
                     {
@@ -937,7 +935,6 @@ namespace SsMgmtAgentNamespace
                 // Length of the data written
                 //
                 returnedActualLen = engineBuffOffset - currBuffOffset;
-                actualLen = returnedActualLen;
             }
 
             catch (Exception e)

@@ -103,7 +103,7 @@ namespace SsMgmtAgentNamespace
 						}
 						else if (tmpLine == "//DONOTDELETETHISLINE:MatrixConnectivityEnd")
 						{
-							// 10. create host-fabric links: first host and then device
+							// create host-fabric links: first host and then device
 							int i;
 							for (i = 0; i < confEngHdr.m_generalData.m_mxLinkList.Count; i++)
 							{

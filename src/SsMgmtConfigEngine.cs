@@ -447,15 +447,13 @@ namespace SsMgmtAgentNamespace
 
             char[] dataChar = new char[32];
             System.Text.Decoder D = System.Text.Encoding.UTF8.GetDecoder();
-            Int32 charLen = D.GetChars(m_byOptName, 0, 32, dataChar, 0);
-            String nameInfo = new String(dataChar);
-            this.m_szOptName = nameInfo;
+            D.GetChars(m_byOptName, 0, 32, dataChar, 0);
+            this.m_szOptName = new String(dataChar);
 
             dataChar = new char[128];
             D = System.Text.Encoding.UTF8.GetDecoder();
-            charLen = D.GetChars(m_byCpuDescr, 0, 128, dataChar, 0);
-            nameInfo = new String(dataChar);
-            this.m_szCpuDescr = nameInfo;
+            D.GetChars(m_byCpuDescr, 0, 128, dataChar, 0);
+            this.m_szCpuDescr = new String(dataChar);
 
             tot_opcode_data_size = SsMgmtConst.SIZE_MGMT_CONFIG_ENGINE_ONE_HOST_CPUOPT;
             return tot_opcode_data_size;
@@ -532,15 +530,13 @@ namespace SsMgmtAgentNamespace
 
             char[] dataChar = new char[32];
             System.Text.Decoder D = System.Text.Encoding.UTF8.GetDecoder();
-            Int32 charLen = D.GetChars(m_byCpuName, 0, 32, dataChar, 0);
-            String nameInfo = new String(dataChar);
-            this.m_szCpuName = nameInfo;
+            D.GetChars(m_byCpuName, 0, 32, dataChar, 0);
+            this.m_szCpuName = new String(dataChar);
 
             dataChar = new char[32];
             D = System.Text.Encoding.UTF8.GetDecoder();
-            charLen = D.GetChars(m_byAliasName, 0, 32, dataChar, 0);
-            nameInfo = new String(dataChar);
-            this.m_szAliasName = nameInfo;
+            D.GetChars(m_byAliasName, 0, 32, dataChar, 0);
+            this.m_szAliasName = new String(dataChar);
 
             tot_opcode_data_size = SsMgmtConst.SIZE_MGMT_CONFIG_ENGINE_ONE_HOST;
 
@@ -930,9 +926,8 @@ namespace SsMgmtAgentNamespace
 
             char[] dataChar = new char[32];
             System.Text.Decoder D = System.Text.Encoding.UTF8.GetDecoder();
-            Int32 charLen = D.GetChars(m_byStdInqString, 0, 28, dataChar, 0);
-            String nameInfo = new String(dataChar);
-            this.m_szStdInqString = nameInfo;
+            D.GetChars(m_byStdInqString, 0, 28, dataChar, 0);
+            this.m_szStdInqString = new String(dataChar);
 
             for (i = 0; i <= 7; i++)
             {

@@ -75,15 +75,13 @@ namespace SsMgmtAgentNamespace
             System.Text.Decoder encoding =
                 System.Text.Encoding.UTF8.GetDecoder();
             encoding.GetChars(m_byOptName, 0, 32, cThOptName, 0);
-            string szOptName = new string(cThOptName);
-            m_szOptName = szOptName;
+            m_szOptName = new string(cThOptName);
 
             char[] cThCpuDescr = new char[128];
             System.Text.Decoder encoding_1 =
                 System.Text.Encoding.UTF8.GetDecoder();
             encoding_1.GetChars(m_byCpuDescr, 0, 128, cThCpuDescr, 0);
-            string szCpuDescr = new string(cThCpuDescr);
-            m_szCpuDescr = szCpuDescr;
+            m_szCpuDescr = new string(cThCpuDescr);
 
             cnt += SsMgmtConst.SIZE_MGMT_CONFIG_ENGINE_DEVICE_CPUOPT;
             return cnt;

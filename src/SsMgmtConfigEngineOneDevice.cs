@@ -75,22 +75,19 @@ namespace SsMgmtAgentNamespace
             System.Text.Decoder encoding =
                 System.Text.Encoding.UTF8.GetDecoder();
             encoding.GetChars(m_byDeviceCpuName, 0, 32, cThDeviceCpuName, 0);
-            string szDeviceCpuName = new string(cThDeviceCpuName);
-            m_szDeviceCpuName = szDeviceCpuName;
+            m_szDeviceCpuName = new string(cThDeviceCpuName);
 
             char[] cThChipCpuName = new char[32];
             System.Text.Decoder encoding_1 =
                 System.Text.Encoding.UTF8.GetDecoder();
             encoding_1.GetChars(m_byChipCpuName, 0, 32, cThChipCpuName, 0);
-            string szChipCpuName = new string(cThChipCpuName);
-            m_szChipCpuName = szChipCpuName;
+            m_szChipCpuName = new string(cThChipCpuName);
 
             char[] cThAliasName = new char[32];
             System.Text.Decoder encoding_2 =
                 System.Text.Encoding.UTF8.GetDecoder();
             encoding_2.GetChars(m_byAliasName, 0, 32, cThAliasName, 0);
-            string szAliasName = new string(cThAliasName);
-            m_szAliasName = szAliasName;
+            m_szAliasName = new string(cThAliasName);
 
             if (m_chipCnt > 0) {
                 for (int i = 0; i < m_chipCnt; i++) {

@@ -96,22 +96,19 @@ namespace SsMgmtAgentNamespace
             System.Text.Decoder encoding_1 =
                 System.Text.Encoding.UTF8.GetDecoder();
             encoding_1.GetChars(m_bySwitchCpuName, 0, 32, cThSwitchCpuName, 0);
-            string szSwitchCpuName = new string(cThSwitchCpuName);
-            m_szSwitchCpuName = szSwitchCpuName;
+            m_szSwitchCpuName = new string(cThSwitchCpuName);
 
             char[] cThLineCardCpuName = new char[32];
             System.Text.Decoder encoding_2 =
                 System.Text.Encoding.UTF8.GetDecoder();
             encoding_2.GetChars(m_byLineCardCpuName, 0, 32, cThLineCardCpuName, 0);
-            string szLineCardCpuName = new string(cThLineCardCpuName);
-            m_szLineCardCpuName = szLineCardCpuName;
+            m_szLineCardCpuName = new string(cThLineCardCpuName);
 
             char[] cThAliasName = new char[32];
             System.Text.Decoder encoding =
                 System.Text.Encoding.UTF8.GetDecoder();
             encoding.GetChars(m_byAliasName, 0, 32, cThAliasName, 0);
-            string szAliasName = new string(cThAliasName);
-            m_szAliasName = szAliasName;
+            m_szAliasName = new string(cThAliasName);
 
             if (m_lineCardCnt > 0) {
                 for (int i = 0; i < m_lineCardCnt; i++) {

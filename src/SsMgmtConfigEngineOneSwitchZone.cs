@@ -54,8 +54,7 @@ namespace SsMgmtAgentNamespace
             System.Text.Decoder encoding =
                 System.Text.Encoding.UTF8.GetDecoder();
             encoding.GetChars(m_byZoneName, 0, 64, cThZoneName, 0);
-            string szZoneName = new string(cThZoneName);
-            m_szZoneName = szZoneName;
+            m_szZoneName = new string(cThZoneName);
 
             if (m_zoneMemCnt > 0) {
                 for (int i = 0; i < m_zoneMemCnt; i++) {

@@ -54,8 +54,7 @@ namespace SsMgmtAgentNamespace
             System.Text.Decoder encoding =
                 System.Text.Encoding.UTF8.GetDecoder();
             encoding.GetChars(m_byZoneSetName, 0, 32, cThZoneSetName, 0);
-            string szZoneSetName = new string(cThZoneSetName);
-            m_szZoneSetName = szZoneSetName;
+            m_szZoneSetName = new string(cThZoneSetName);
 
             if (m_zoneCnt > 0) {
                 for (int i = 0; i < m_zoneCnt; i++) {
