@@ -23,12 +23,12 @@ namespace SsMgmtAgentNamespace
 				string main_ini_fn = etcDir + "\\main.ini";
 
 				// 1. general.conf
-				FileInfo fileInfo_orig = new FileInfo(general_conf_fn);
-				if (fileInfo_orig.Exists)
+				FileInfo fileInfo_gen = new FileInfo(general_conf_fn);
+				if (fileInfo_gen.Exists)
 				{
-					fileInfo_orig.Delete();
+					fileInfo_gen.Delete();
 				}
-				StreamWriter gen_sw = fileInfo_orig.CreateText();
+				StreamWriter gen_sw = fileInfo_gen.CreateText();
 				if (confEngHdr.m_hostData != null)
 				{
 					gen_sw.WriteLine("host_cnt=" + confEngHdr.m_hostData.m_numHosts);
